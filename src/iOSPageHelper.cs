@@ -128,7 +128,7 @@ namespace SolmeTix.Extended.iOS
         /// When the page comes wrapped in a navigation controller, the view model goes to its first
         /// child, the actual page.
         /// </summary>
-        public static UIViewController InstantiatePageViewController(ExtendedPageVM viewModel)
+        public static UIViewController InstantiatePageViewController(this ExtendedPageVM viewModel)
         {
             var controller = InstantiatePageViewController(PageHelper.GetPageViewModelName(viewModel));
             if (controller is UINavigationController)
@@ -192,7 +192,7 @@ namespace SolmeTix.Extended.iOS
         /// <summary>
         /// Same lookup as pages, with the NIB named "Cell_{name}" as the fallback.
         /// </summary>
-        public static UIView InstantiateItemCell(string name)
+        public static UIView InstantiateItemCell(this string name)
         {
             var cellType = FindItemViewCellType(name);
 

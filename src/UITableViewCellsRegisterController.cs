@@ -6,7 +6,7 @@ using SolmeTix.Extended.Core;
 namespace SolmeTix.Extended.iOS
 {
     [RunsBeforeAll]
-    public class CellsRegisterController : BindingController<UIKit.UITableView, Object>
+    public class UITableViewCellsRegisterController : BindingController<UIKit.UITableView, Object>
     {
         private static List<Tuple<UIKit.UINib, string>> _nibs = new List<Tuple<UIKit.UINib, string>>();
         private static List<Tuple<Type, string>> _types = new List<Tuple<Type, string>>();

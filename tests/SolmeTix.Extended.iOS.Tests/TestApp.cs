@@ -1,0 +1,53 @@
+using Foundation;
+using SolmeTix;
+using SolmeTix.Extended.iOS;
+using UIKit;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SolmeTix.Extended.iOS.Tests;
+
+// The app under test: one per process, initialized once on the main thread as FinishedLaunching does.
+public class TestApplication : BindableApplication
+{
+    protected override IEnumerable<Module> CreateModules() => [new SolmeTixExtendedIOSModule()];
+
+    static readonly Lazy<TestApplication> _app = new(() =>
+    {
+        var app = new TestApplication();
+        app.InvokeOnMainThread(() => app.Initialize(new NSDictionary(new NSString("launch"), new NSString("test"))));
+        return app;
+    });
+
+    public static TestApplication App => _app.Value;
+
+    public static void OnMain(Action action) => App.InvokeOnMainThread(action);
+    public static T OnMain<T>(Func<T> func) { T result = default; OnMain(() => result = func()); return result; }
+}
+
+public class TestSceneDelegate : BindableSceneDelegate
+{
+    public Func<UIViewController> Root = () => new UINavigationController();
+    protected override UIViewController CreateRootViewController(UIWindowScene scene) => Root();
+}
+
+// A scene connected and active for one test, disconnected after it.
+public sealed class Scene : IDisposable
+{
+    public readonly TestSceneDelegate Delegate = new();
+    public readonly UIWindowScene WindowScene;
+
+    public Scene(Func<UIViewController> root = null, UISceneConnectionOptions options = null, bool activate = true)
+    {
+        _ = TestApplication.App;
+        if (root != null) Delegate.Root = root;
+        WindowScene = TestApplication.OnMain(() => Host.Connect(Delegate, options));
+        if (activate) TestApplication.OnMain(() => Host.Activate(Delegate, WindowScene));
+    }
+
+    public UIWindow Window => Delegate.Window;
+    public UINavigationController Navigation => (UINavigationController)Window.RootViewController;
+
+    public void Dispose() => TestApplication.OnMain(() => { if (Delegate.Window != null) Host.Disconnect(Delegate, WindowScene); });
+}
