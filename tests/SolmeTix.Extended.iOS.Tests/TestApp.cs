@@ -23,7 +23,7 @@ public class TestApplication : BindableApplication
     public static TestApplication App => _app.Value;
 
     public static void OnMain(Action action) => App.InvokeOnMainThread(action);
-    public static T OnMain<T>(Func<T> func) { T result = default; OnMain(() => result = func()); return result; }
+    public static T OnMain<T>(Func<T> func) { T result = default; OnMain(() => { result = func(); }); return result; }
 }
 
 public class TestSceneDelegate : BindableSceneDelegate
