@@ -102,10 +102,10 @@ public class NSString : NSObject
     public static explicit operator NSString(string s) => s == null ? null : new NSString(s);
 }
 
-public class NSNumber : NSObject
+public class NSNumber : NSValue
 {
     readonly double _value;
-    public NSNumber(double value) { _value = value; }
+    public NSNumber(double value) : base(null) { _value = value; }
     public float FloatValue => (float)_value;
     public nfloat NFloatValue => (nfloat)_value;
     public bool BoolValue => _value != 0;
@@ -115,7 +115,7 @@ public class NSNumber : NSObject
 public class NSValue : NSObject
 {
     readonly object _value;
-    NSValue(object value) { _value = value; }
+    protected NSValue(object value) { _value = value; }
     public static NSValue FromUIEdgeInsets(UIKit.UIEdgeInsets insets) => new(insets);
     public static NSValue FromCGRect(CoreGraphics.CGRect rect) => new(rect);
     public UIKit.UIEdgeInsets UIEdgeInsetsValue => (UIKit.UIEdgeInsets)_value;

@@ -86,7 +86,7 @@ public static class Runtime
     {
         lock (_objects) return _objects.TryGetValue(handle, out var o) ? o : null;
     }
-    public static T GetNSObject<T>(NativeHandle handle) where T : NSObject => (T)GetNSObject(handle);
+    public static T GetNSObject<T>(NativeHandle handle) where T : NSObject => GetNSObject(handle) as T;
 
     internal static IntPtr Add(NSObject o)
     {

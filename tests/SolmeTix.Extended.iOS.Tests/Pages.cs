@@ -24,3 +24,41 @@ public class SecondPageVM : FirstPageVM
 
 [View] public class FirstViewController : UIViewController { }
 [View] public class SecondViewController : UIViewController { }
+
+public class NameFrame : Frame
+{
+    public TextFrame Name { get; } = new();
+}
+
+public class FormPageVM : FirstPageVM
+{
+    public NameFrame Form { get; } = new();
+}
+
+// Built as a nib would be: its views carry BindFrame runtime attributes when the view loads.
+[View]
+public class FormViewController : UIViewController
+{
+    public readonly UILabel TitleLabel = new();
+    public readonly UITextField NameField = new();
+    public readonly UIButton BarButtonView = new();
+
+    public override void LoadView()
+    {
+        View = new UIView(new CoreGraphics.CGRect(0, 0, 390, 844));
+        Runtime(TitleLabel, "Title");
+        Runtime(NameField, "Form.Name");
+        Runtime(BarButtonView, "Form");
+        View.AddSubview(TitleLabel);
+        View.AddSubview(NameField);
+        NavigationItem.RightBarButtonItems = [new UIBarButtonItem(BarButtonView)];
+    }
+
+    public static void Runtime(Foundation.NSObject view, string frameName)
+        => view.SetValueForKey(new Foundation.NSString(frameName), new Foundation.NSString("BindFrame"));
+}
+
+public class AddedView : UIView { }
+
+public class TabsPageVM : FirstPageVM { }
+[View] public class TabsViewController : UITabBarController { }

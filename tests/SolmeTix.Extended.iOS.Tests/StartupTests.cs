@@ -57,14 +57,12 @@ public class StartupTests
         Assert.True(model.Hidden);
         OnMain(() => Host.EnterForeground());
         Assert.True(model.Hidden);
-        Thread.Sleep(600);
-        Assert.False(OnMain(() => model.Hidden));
+        Assert.True(Eventually(() => !model.Hidden));
 
         OnMain(() => { Host.EnterBackground(); Host.EnterForeground(); Host.EnterBackground(); });
         Thread.Sleep(600);
         Assert.True(OnMain(() => model.Hidden));
         OnMain(() => Host.EnterForeground());
-        Thread.Sleep(600);
-        Assert.False(OnMain(() => model.Hidden));
+        Assert.True(Eventually(() => !model.Hidden));
     }
 }

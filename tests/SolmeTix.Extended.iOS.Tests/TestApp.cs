@@ -23,6 +23,12 @@ public class TestApplication : BindableApplication
     public static TestApplication App => _app.Value;
 
     public static void OnMain(Action action) => App.InvokeOnMainThread(action);
+    public static bool Eventually(Func<bool> condition)
+    {
+        for (var i = 0; i < 100 && !OnMain(condition); i++) Thread.Sleep(50);
+        return OnMain(condition);
+    }
+
     public static T OnMain<T>(Func<T> func) { T result = default; OnMain(() => { result = func(); }); return result; }
 }
 
