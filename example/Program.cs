@@ -21,6 +21,19 @@ app.InvokeOnMainThread(() =>
     Console.WriteLine($"On screen: {page.GetType().Name}, title \"{page.NavigationItem.Title}\", active {page.GetViewModel().Active}");
 });
 
+// One navigation: show a second page, then go back.
+app.InvokeOnMainThread(() =>
+{
+    var navigation = SolmeTix.Extended.Core.AppContext.NavigationManager;
+    navigation.ShowView<DetailsPageVM>(inflateBundle: bundle => bundle["item"] = 42);
+    Console.WriteLine($"Shown: {Stack(navigation)}, details got item {((DetailsPageVM)navigation.CurrentPageVM).Item}");
+    navigation.GoBack();
+    Console.WriteLine($"Back: {Stack(navigation)}");
+});
+
+static string Stack(INavigationManager navigation)
+    => string.Join(" > ", Enumerable.Range(0, navigation.ViewsCount).Select(i => ((UINavigationController)((UIViewController)navigation.CurrentView).NavigationController).ViewControllers[i].NavigationItem.Title));
+
 public class ExampleApplication : BindableApplication
 {
     protected override IEnumerable<Module> CreateModules() => [new SolmeTixExtendedIOSModule()];
@@ -43,3 +56,13 @@ public class WelcomePageVM : ExtendedPageVM
 
 [View]
 public class WelcomeViewController : UIViewController { }
+
+public class DetailsPageVM : ExtendedPageVM
+{
+    public object Item { get; private set; }
+    public DetailsPageVM() { Title.DisplayText = "Details"; }
+    public override void PassArguments(IPageVMBundle bundle) => Item = bundle["item"];
+}
+
+[View]
+public class DetailsViewController : UIViewController { }

@@ -24,7 +24,7 @@ namespace SolmeTix.Extended.iOS
         }
 
         public INavigationManager ExternalManager  => 
-            _navContoller.NavigationController.PresentingViewController.GetViewModel()?.As<INavigationManager>();
+            _navContoller.PresentingViewController.GetViewModel()?.As<INavigationManager>();
 
         public ExtendedPageVM CurrentPageVM
         {

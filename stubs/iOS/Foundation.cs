@@ -231,8 +231,7 @@ public class NSBundle : NSObject
     public NSArray LoadNib(string nibName, NSObject owner, NSDictionary options)
     {
         var path = Path.Combine(BundlePath, nibName + ".nib");
-        if (!File.Exists(path)) throw new ObjCException($"Could not load NIB in bundle with name '{nibName}'");
-        return new NSArray(CreateNamed(path));
+        return File.Exists(path) ? new NSArray(CreateNamed(path)) : null;
     }
 
     internal static NSObject CreateNamed(string path)

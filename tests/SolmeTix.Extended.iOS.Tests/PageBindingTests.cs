@@ -57,7 +57,7 @@ public class PageBindingTests
         var (first, second, modal) = OnMain(() => (iOSPageHelper.InstantiatePageViewController<FirstPageVM>(),
             iOSPageHelper.InstantiatePageViewController<SecondPageVM>(), iOSPageHelper.InstantiatePageViewController<FormPageVM>()));
         OnMain(() => scene.Navigation.SetViewControllers([first, second], false));
-        var secondVM = (FirstPageVM)OnMain(() => second.GetViewModel());
+        var secondVM = (RecordingPageVM)OnMain(() => second.GetViewModel());
         OnMain(() => scene.Navigation.PopViewController(false));
         Assert.Equal(["resume", "pause"], secondVM.Calls);
         Assert.False(OnMain(() => second.IsViewBinded()));

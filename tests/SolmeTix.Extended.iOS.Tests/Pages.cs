@@ -4,12 +4,12 @@ using UIKit;
 namespace SolmeTix.Extended.iOS.Tests;
 
 // Page view models and their controllers, found by name as an app's are.
-public class FirstPageVM : ExtendedPageVM
+public class RecordingPageVM : ExtendedPageVM
 {
     public readonly List<string> Calls = new();
     public IPageVMBundle Passed, Returned;
     public bool VetoBack;
-    public FirstPageVM() { Title.DisplayText = "First"; }
+    public RecordingPageVM() { Title.DisplayText = GetType().Name.Replace("PageVM", ""); }
     public override void PassArguments(IPageVMBundle bundle) { Passed = bundle; Calls.Add("pass"); }
     public override void ReturnArguments(IPageVMBundle bundle) { Returned = bundle; Calls.Add("return"); }
     public override void OnResume() => Calls.Add("resume");
@@ -17,10 +17,8 @@ public class FirstPageVM : ExtendedPageVM
     public override bool HandleBackPressed() => VetoBack;
 }
 
-public class SecondPageVM : FirstPageVM
-{
-    public SecondPageVM() { Title.DisplayText = "Second"; }
-}
+public class FirstPageVM : RecordingPageVM { }
+public class SecondPageVM : RecordingPageVM { }
 
 [View] public class FirstViewController : UIViewController { }
 [View] public class SecondViewController : UIViewController { }
@@ -30,7 +28,7 @@ public class NameFrame : Frame
     public TextFrame Name { get; } = new();
 }
 
-public class FormPageVM : FirstPageVM
+public class FormPageVM : RecordingPageVM
 {
     public NameFrame Form { get; } = new();
 }
@@ -60,5 +58,28 @@ public class FormViewController : UIViewController
 
 public class AddedView : UIView { }
 
-public class TabsPageVM : FirstPageVM { }
+public class TabsPageVM : RecordingPageVM { }
 [View] public class TabsViewController : UITabBarController { }
+
+public class ThirdPageVM : RecordingPageVM { }
+[View] public class ThirdViewController : UIViewController { }
+
+public class DialogPageVM : RecordingPageVM { }
+[View]
+public class DialogViewController : UIViewController
+{
+    public DialogViewController()
+    {
+        PreferredContentSize = new CoreGraphics.CGSize(200, 100);
+        this.SetAssociatedObject(AssociatingKeys.PopoverInsets, Foundation.NSValue.FromUIEdgeInsets(new UIEdgeInsets(1, 2, 3, 4)));
+        this.SetAssociatedObject(AssociatingKeys.PopoverRadius, new Foundation.NSNumber(12));
+    }
+}
+
+public class StoryPageVM : RecordingPageVM { }
+public class StoryController : UIViewController { }
+public class TestNavigationBar : UINavigationBar { }
+[ItemView] public class PlainCell : UIView { }
+[View] public class BadgeBadge : UIView { }
+[HeaderView] public class TotalHeaderView : UIView { }
+public class SumFooter : UIView { }

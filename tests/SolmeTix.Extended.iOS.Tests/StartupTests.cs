@@ -16,7 +16,7 @@ public class StartupTests
         Assert.True(app.IsInitialized);
         Assert.IsType<GlobalNavigationManager>(Extended.Core.AppContext.NavigationManager);
         Assert.Same(app, Service<IApplicationManager>.GetInstance().Application);
-        Assert.IsType<EmptyNavStylizationService>(Service<INavStylizationService>.GetInstance());
+        Assert.Same(TestModule.Stylization, Service<INavStylizationService>.GetInstance());
         Assert.IsType<iOSViewFactory>(Service<IViewFactory>.GetInstance());
         Assert.Same(app.Model, FrameBinder.GetBindedFrame(app));
         Assert.Equal("test", app.LaunchOptions.Values.Cast<object>().Single().ToString());

@@ -11,7 +11,7 @@ namespace SolmeTix.Extended.iOS.Tests;
 // The app under test: one per process, initialized once on the main thread as FinishedLaunching does.
 public class TestApplication : BindableApplication
 {
-    protected override IEnumerable<Module> CreateModules() => [new SolmeTixExtendedIOSModule()];
+    protected override IEnumerable<Module> CreateModules() => [new SolmeTixExtendedIOSModule(), new TestModule()];
 
     static readonly Lazy<TestApplication> _app = new(() =>
     {
@@ -30,6 +30,20 @@ public class TestApplication : BindableApplication
     }
 
     public static T OnMain<T>(Func<T> func) { T result = default; OnMain(() => { result = func(); }); return result; }
+}
+
+// An app's own module may replace a service of the module, here the navigation stylization.
+public class TestModule : Module
+{
+    public override void RegisterServices(ICompositionBatch batch) => batch.Register<INavStylizationService>(() => Stylization);
+    public static readonly RecordingStylization Stylization = new();
+}
+
+public class RecordingStylization : INavStylizationService
+{
+    public readonly List<string> Styled = new();
+    public void StylizeViewControllerAppearance(UINavigationController navController, Extended.Core.TransitionStyle style, UIViewController controller)
+        => Styled.Add(style.Name + " " + controller.GetType().Name);
 }
 
 public class TestSceneDelegate : BindableSceneDelegate

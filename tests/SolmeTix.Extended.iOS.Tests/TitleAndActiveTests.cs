@@ -63,7 +63,7 @@ public class TitleAndActiveTests
         using var scene = new Scene();
         var (first, second) = OnMain(() => (iOSPageHelper.InstantiatePageViewController<FirstPageVM>(), iOSPageHelper.InstantiatePageViewController<SecondPageVM>()));
         OnMain(() => scene.Navigation.SetViewControllers([first, second], false));
-        var vm = (FirstPageVM)OnMain(() => second.GetViewModel());
+        var vm = (RecordingPageVM)OnMain(() => second.GetViewModel());
         vm.VetoBack = true;
         Assert.False(OnMain(() => Host.SwipeBack(scene.Navigation)));
         Assert.False(OnMain(() => Host.TapBackButton(scene.Navigation)));
