@@ -31,6 +31,21 @@ app.InvokeOnMainThread(() =>
     Console.WriteLine($"Back: {Stack(navigation)}");
 });
 
+// One answered alert: the page asks, the user taps OK.
+INotification<NotificationResult> question = null;
+app.InvokeOnMainThread(() =>
+{
+    var page = SolmeTix.Extended.Core.AppContext.NavigationManager.CurrentPageVM;
+    question = page.As<ISimpleInteractions>().AskUser("Keep the welcome page?", "Question");
+});
+app.InvokeOnMainThread(() =>
+{
+    var alert = (UIAlertController)scene.Window.RootViewController.PresentedViewController;
+    Console.WriteLine($"Alert: \"{alert.Message}\" [{string.Join(", ", alert.Actions.Select(a => a.Title))}], tapping OK");
+    Host.TapAlertAction(alert, "OK");
+});
+Console.WriteLine($"Answer: {question.WaitForResult().Result}");
+
 static string Stack(INavigationManager navigation)
     => string.Join(" > ", Enumerable.Range(0, navigation.ViewsCount).Select(i => ((UINavigationController)((UIViewController)navigation.CurrentView).NavigationController).ViewControllers[i].NavigationItem.Title));
 
