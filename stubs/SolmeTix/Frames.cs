@@ -124,7 +124,8 @@ namespace SolmeTix
         object GetCategoryModel(string category);
         void WithAdapter(Func<IListFrame, UIKit.UITableView, UIKit.UITableViewSource> factory);
         void WithAdapter(Func<IListFrame, UIKit.UICollectionView, UIKit.UICollectionViewSource> factory);
-        Delegate AdapterFactory { get; }
+        Func<IListFrame, UIKit.UITableView, UIKit.UITableViewSource> TableAdapter { get; }
+        Func<IListFrame, UIKit.UICollectionView, UIKit.UICollectionViewSource> CollectionAdapter { get; }
     }
 
     // Items, the selection, and categories: each item's category (CategoryOf) gives its section,
@@ -136,7 +137,8 @@ namespace SolmeTix
         readonly Dictionary<string, (string Style, object Model)> _categories = new();
 
         public event Action DataSourceChanged;
-        public Delegate AdapterFactory { get; private set; }
+        public Func<IListFrame, UIKit.UITableView, UIKit.UITableViewSource> TableAdapter { get; private set; }
+        public Func<IListFrame, UIKit.UICollectionView, UIKit.UICollectionViewSource> CollectionAdapter { get; private set; }
         public Func<T, string> CategoryOf { get; set; }
 
         public IList<T> DataSource
@@ -153,8 +155,8 @@ namespace SolmeTix
         public string GetCategoryStyle(string category) => _categories.TryGetValue(category, out var c) ? c.Style : category;
         public object GetCategoryModel(string category) => _categories.TryGetValue(category, out var c) ? c.Model : null;
 
-        public void WithAdapter(Func<IListFrame, UIKit.UITableView, UIKit.UITableViewSource> factory) => AdapterFactory = factory;
-        public void WithAdapter(Func<IListFrame, UIKit.UICollectionView, UIKit.UICollectionViewSource> factory) => AdapterFactory = factory;
+        public void WithAdapter(Func<IListFrame, UIKit.UITableView, UIKit.UITableViewSource> factory) => TableAdapter = factory;
+        public void WithAdapter(Func<IListFrame, UIKit.UICollectionView, UIKit.UICollectionViewSource> factory) => CollectionAdapter = factory;
     }
 
     public static class TaskExtensionMethods

@@ -96,7 +96,7 @@ namespace SolmeTix.Adapters
         {
             protected override void Bind()
             {
-                View.Source = (Frame.AdapterFactory as Func<IListFrame, UITableView, UITableViewSource>)?.Invoke(Frame, View)
+                View.Source = Frame.TableAdapter?.Invoke(Frame, View)
                     ?? new UITableViewSourceAdapter(Frame, View);
                 SubscribeOnDataSourceChanged(Frame, View.ReloadData);
                 View.ReloadData();
@@ -107,7 +107,7 @@ namespace SolmeTix.Adapters
         {
             protected override void Bind()
             {
-                View.Source = (Frame.AdapterFactory as Func<IListFrame, UICollectionView, UICollectionViewSource>)?.Invoke(Frame, View)
+                View.Source = Frame.CollectionAdapter?.Invoke(Frame, View)
                     ?? new UICollectionViewSourceAdapter(Frame, View);
                 SubscribeOnDataSourceChanged(Frame, View.ReloadData);
                 View.ReloadData();

@@ -1,4 +1,5 @@
 using SolmeTix.Extended.Core;
+using SolmeTix.Frames.Attributes;
 using UIKit;
 
 namespace SolmeTix.Extended.iOS.Tests;
@@ -58,8 +59,6 @@ public class FormViewController : UIViewController
 
 public class AddedView : UIView { }
 
-public class TabsPageVM : RecordingPageVM { }
-[View] public class TabsViewController : UITabBarController { }
 
 public class ThirdPageVM : RecordingPageVM { }
 [View] public class ThirdViewController : UIViewController { }
@@ -82,4 +81,77 @@ public class TestNavigationBar : UINavigationBar { }
 [ItemView] public class PlainCell : UIView { }
 [View] public class BadgeBadge : UIView { }
 [HeaderView] public class TotalHeaderView : UIView { }
+[FooterView] public class TotalFooterView : UIView { }
 public class SumFooter : UIView { }
+
+public class OrderItemVM : ExtendedItemVM
+{
+    public string Group { get; set; }
+    public TextFrame Name { get; } = new();
+}
+public class NoteItemVM : OrderItemVM { }
+
+// Item views carry the runtime attributes a nib would give them.
+public class NamedCell
+{
+    public static UILabel Label(UIView cell, string frameName)
+    {
+        var label = new UILabel();
+        FormViewController.Runtime(label, frameName);
+        cell.AddSubview(label);
+        return label;
+    }
+}
+[ItemView] public class OrderTableViewCell : UITableViewCell { public readonly UILabel Name; public OrderTableViewCell() { Name = NamedCell.Label(this, "Name"); } }
+public class NoteCell : UITableViewCell { }
+public class NoteCollectionCell : UICollectionViewCell { }
+[ItemView] public class OrderCollectionViewCell : UICollectionViewCell { public OrderCollectionViewCell() { NamedCell.Label(this, "Name"); } }
+[ItemView] public class OrderCell : UIView { public OrderCell() { NamedCell.Label(this, "Name"); } }
+public class GroupCollectionHeader : UICollectionReusableView { public readonly UILabel Label; public GroupCollectionHeader() { Label = NamedCell.Label(this, "Category"); } }
+
+public class ListsPageVM : RefreshableFrame
+{
+    public ListFrame<OrderItemVM> Orders { get; } = new() { CategoryOf = o => o.Group };
+    public ListFrame<OrderItemVM> Plain { get; } = new() { DataSource = [new OrderItemVM()] };
+}
+
+[View]
+public class ListsViewController : UIViewController
+{
+    public readonly UITableView Table = new();
+    public readonly UITableView PlainTable = new();
+    public readonly UICollectionView Collection = new(new CoreGraphics.CGRect(0, 0, 390, 400), new UICollectionViewFlowLayout());
+    public readonly UIStackView Stack = new();
+    public readonly UIScrollView Refreshable = new(), NotRefreshable = new();
+
+    public override void LoadView()
+    {
+        View = new UIView(new CoreGraphics.CGRect(0, 0, 390, 844));
+        foreach (var list in new UIView[] { Table, PlainTable, Collection, Stack })
+        {
+            FormViewController.Runtime(list, list == PlainTable ? "Plain" : "Orders");
+            View.AddSubview(list);
+        }
+        PlainTable.SetAssociatedObject(AssociatingKeys.DisableDefaultAdapter, Foundation.NSNumber.FromBoolean(true));
+        Collection.SetAssociatedObject(AssociatingKeys.HeaderReferenceHeight, new Foundation.NSNumber(30));
+        foreach (var style in new[] { "Total", "Sum" })
+            Collection.RegisterClassForSupplementaryView(typeof(GroupCollectionHeader), UICollectionElementKindSectionKey.Header, style);
+        Refreshable.SetValueForKey(Foundation.NSNumber.FromBoolean(true), new Foundation.NSString(AssociatingKeys.InjectRefreshable));
+        foreach (var scroll in new[] { Refreshable, NotRefreshable })
+        {
+            FormViewController.Runtime(scroll, "Title");
+            View.AddSubview(scroll);
+        }
+    }
+}
+
+public class TabsPageVM : RecordingPageVM
+{
+    public ListFrame<ExtendedPageVM> Tabs { get; } = new() { DataSource = [new FirstPageVM(), new SecondPageVM()] };
+}
+
+[View]
+public class TabsViewController : UITabBarController
+{
+    public TabsViewController() { FormViewController.Runtime(TabBar, "Tabs"); }
+}
