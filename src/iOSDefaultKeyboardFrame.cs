@@ -45,8 +45,8 @@ namespace SolmeTix.Extended.iOS
             {
                 // The observer tokens are stored on the view controller itself, so the screen
                 // going inactive can find and remove its own observers.
-                mes.ViewController.SetAssociatedObject(WILL_SHOW_ASSOCIATING_KEY, UIKeyboard.Notifications.ObserveWillShow(mes.ViewController,OnKeyboardNotification));
-                mes.ViewController.SetAssociatedObject(WILL_HIDE_ASSOCIATING_KEY,UIKeyboard.Notifications.ObserveWillHide(mes.ViewController,OnKeyboardNotification));
+                mes.ViewController.SetAssociatedObject(WILL_SHOW_ASSOCIATING_KEY, UIKeyboard.Notifications.ObserveWillShow(OnKeyboardNotification));
+                mes.ViewController.SetAssociatedObject(WILL_HIDE_ASSOCIATING_KEY,UIKeyboard.Notifications.ObserveWillHide(OnKeyboardNotification));
             }
             else
             {

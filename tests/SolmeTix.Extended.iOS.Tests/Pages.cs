@@ -155,3 +155,34 @@ public class TabsViewController : UITabBarController
 {
     public TabsViewController() { FormViewController.Runtime(TabBar, "Tabs"); }
 }
+
+public class KeyboardPageVM : RecordingPageVM
+{
+    public TextEditorFrame Name { get; } = new();
+    public TextEditorFrame Note { get; } = new();
+    public TextFrame Plain { get; } = new();
+}
+
+[View]
+public class KeyboardViewController : UIViewController
+{
+    public readonly UITextField NameField = new();
+    public readonly UITextView NoteView = new();
+    public readonly UILabel PlainLabel = new();
+
+    public override void LoadView()
+    {
+        View = new UIView(new CoreGraphics.CGRect(0, 0, 390, 844));
+        foreach (var (view, frame) in new (UIView, string)[] { (NameField, "Name"), (NoteView, "Note"), (PlainLabel, "Plain") })
+        {
+            FormViewController.Runtime(view, frame);
+            View.AddSubview(view);
+        }
+    }
+}
+
+public class TestRoot : BaseRootController
+{
+    public int InitialViewRequests;
+    protected override void InitialViewRequested() => InitialViewRequests++;
+}

@@ -60,8 +60,9 @@ public class UIResponder : NSObject
     internal bool NativeResign()
     {
         if (_first != this) return true;
-        _first = null;
+        // The keyboard starts to hide while its responder is still first.
         if (this is IUITextInput && !_handingOver) UIKeyboard.Post(UIKeyboard.WillHideNotification, this);
+        _first = null;
         return true;
     }
 }
