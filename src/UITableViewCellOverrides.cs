@@ -10,29 +10,41 @@ namespace SolmeTix.Extended.iOS
     /// </summary>
     public static class UITableViewCellOverrides
     {
+        private static PrepareForReuseOverride _prepareForReuseOverride;
+
+        internal static void OverridePrepareForReuse()
+        {
+            _prepareForReuseOverride = new PrepareForReuseOverride(nameof(UITableViewCell));
+        }
+    }
+
+    /// <summary>
+    /// Replaces prepareForReuse of one class of reusable views: after the original runs, the view
+    /// is unbound if it is still bound.
+    /// </summary>
+    internal sealed class PrepareForReuseOverride
+    {
         [MonoNativeFunctionWrapper]
         private delegate void PrepareForReuseDelegate(NativeHandle self, NativeHandle selector);
 
         private delegate void CapturedPrepareForReuseDelegate(NativeHandle block, NativeHandle self);
 
-        private static MethodInjector _prepareForReuseInjector;
+        // Held here so the block's delegate lives as long as the override.
+        private readonly CapturedPrepareForReuseDelegate _captured;
+        private readonly MethodInjector _injector;
 
-        [MonoPInvokeCallback(typeof(CapturedPrepareForReuseDelegate))]
-        private static void PrepareForReuseOverride(NativeHandle block, NativeHandle self)
+        internal PrepareForReuseOverride(string className)
         {
-            ((PrepareForReuseDelegate)_prepareForReuseInjector.Original).Invoke(self, _prepareForReuseInjector.SelectorHandle);
-
-            var cell = self.OfType<UITableViewCell>();
-            if (cell != null && cell.IsViewBinded()) cell.Unbind();
+            _captured = PrepareForReuse;
+            _injector = new MethodInjector(className, "prepareForReuse", typeof(PrepareForReuseDelegate), _captured);
         }
 
-        internal static void OverridePrepareForReuse()
+        private void PrepareForReuse(NativeHandle block, NativeHandle self)
         {
-            _prepareForReuseInjector = new MethodInjector(
-                nameof(UITableViewCell),
-                "prepareForReuse",
-                typeof(PrepareForReuseDelegate),
-                (CapturedPrepareForReuseDelegate)PrepareForReuseOverride);
+            ((PrepareForReuseDelegate)_injector.Original).Invoke(self, _injector.SelectorHandle);
+
+            var view = self.OfType<UIView>();
+            if (view != null && view.IsViewBinded()) view.Unbind();
         }
     }
 }

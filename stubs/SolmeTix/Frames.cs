@@ -168,11 +168,7 @@ namespace SolmeTix
 namespace SolmeTix.Frames.Attributes
 {
     // A page view model that can be refreshed by pulling its scroll view.
-    public class RefreshableFrame : ExtendedPageVM
-    {
-        bool _refreshing;
-        public bool Refreshing { get => _refreshing; set => Set(ref _refreshing, value, nameof(Refreshing)); }
-    }
+    public class RefreshableFrame : ExtendedPageVM { }
 }
 
 namespace SolmeTix.Extended.Core

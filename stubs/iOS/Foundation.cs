@@ -11,7 +11,7 @@ public sealed class ExportAttribute(string selector) : Attribute { public string
 [AttributeUsage(AttributeTargets.Class)]
 public sealed class RegisterAttribute(string name) : Attribute { public string Name { get; } = name; }
 
-public sealed class NSObjectFlag { public static readonly NSObjectFlag Empty = null; }
+public sealed class NSObjectFlag { }
 
 public class NSObject : IDisposable
 {
@@ -21,7 +21,6 @@ public class NSObject : IDisposable
     protected NSObject(NativeHandle handle, bool alloced) : this(handle) { }
 
     public NativeHandle Handle { get; private set; }
-    public NativeHandle ClassHandle => Runtime.ClassOf(GetType());
 
     public void Dispose() { Dispose(true); GC.SuppressFinalize(this); }
     protected virtual void Dispose(bool disposing)
@@ -108,7 +107,6 @@ public class NSNumber : NSValue
     public NSNumber(double value) : base(null) { _value = value; }
     public float FloatValue => (float)_value;
     public nfloat NFloatValue => (nfloat)_value;
-    public bool BoolValue => _value != 0;
     public static NSNumber FromBoolean(bool value) => new(value ? 1 : 0);
 }
 
@@ -144,7 +142,6 @@ public class NSDictionary : NSObject, IEnumerable<KeyValuePair<NSObject, NSObjec
     protected readonly Dictionary<NSObject, NSObject> Items = new();
     public NSDictionary() { }
     public NSDictionary(NSObject key, NSObject value) { Items[key] = value; }
-    public nuint Count => (nuint)Items.Count;
     public NSObject this[NSObject key] => Items.FirstOrDefault(p => p.Key.ToString() == key.ToString()).Value;
     public IEnumerator<KeyValuePair<NSObject, NSObject>> GetEnumerator() => Items.GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -79,6 +79,11 @@ public class ListTests
                 Assert.Same(linker, cell.GetLinker());
                 Assert.Same(vm.Orders.DataSource[0], cell.GetBindedFrame());
                 Assert.Empty(FrameBinder.GetBindedViews(old.Name));
+                var collectionCell = page.Collection.VisibleCells[0];
+                cell.PrepareForReuse();
+                collectionCell.PrepareForReuse();
+                Assert.False(cell.IsViewBinded());
+                Assert.False(collectionCell.IsViewBinded());
             });
     }
 

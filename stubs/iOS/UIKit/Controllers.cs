@@ -62,8 +62,6 @@ public class UIViewController : UIResponder
     UIPopoverPresentationController _popover;
 
     public UIViewController() { }
-    public UIViewController(string nibName, NSBundle bundle) { }
-    public UIViewController(NSCoder coder) { }
     protected UIViewController(NSObjectFlag flag) : base(flag) { }
     protected internal UIViewController(NativeHandle handle) : base(handle) { }
 
@@ -84,7 +82,6 @@ public class UIViewController : UIResponder
     }
     public bool IsViewLoaded => _view != null;
     public string Title { get; set; }
-    public UIStoryboard Storyboard { get; internal set; }
     public override UIResponder NextResponder => (UIResponder)_view?.Superview ?? ParentViewController;
 
     public virtual void LoadView() { }
@@ -106,10 +103,6 @@ public class UIViewController : UIResponder
     public UINavigationController NavigationController
     {
         get { for (var p = ParentViewController; p != null; p = p.ParentViewController) if (p is UINavigationController n) return n; return null; }
-    }
-    public UITabBarController TabBarController
-    {
-        get { for (var p = ParentViewController; p != null; p = p.ParentViewController) if (p is UITabBarController t) return t; return null; }
     }
     public virtual UIViewController[] ChildViewControllers => _children.ToArray();
     internal virtual IEnumerable<UIViewController> VisibleChildren => _children;
@@ -372,10 +365,9 @@ public class UIAlertController : UIViewController
 {
     readonly List<UIAlertAction> _actions = new();
     public string Message { get; set; }
-    public UIAlertControllerStyle PreferredStyle { get; private set; }
     public UIAlertAction[] Actions => _actions.ToArray();
     public static UIAlertController Create(string title, string message, UIAlertControllerStyle preferredStyle)
-        => new() { Title = title, Message = message, PreferredStyle = preferredStyle };
+        => new() { Title = title, Message = message };
     public void AddAction(UIAlertAction action) => _actions.Add(action);
 
     // A button the user taps: the alert goes away, then the action's handler runs.
@@ -400,9 +392,7 @@ public class UIStoryboard : NSObject
 
     public UIViewController InstantiateInitialViewController()
     {
-        var controller = NSBundle.CreateNamed(_path) as UIViewController;
-        if (controller != null) controller.Storyboard = this;
-        return controller;
+        return NSBundle.CreateNamed(_path) as UIViewController;
     }
 }
 

@@ -45,7 +45,6 @@ public class UITableViewCell : UIView
     public UITableViewCell(CGRect frame) : base(frame) { }
     protected internal UITableViewCell(NativeHandle handle) : base(handle) { }
     public string ReuseIdentifier { get; internal set; }
-    public UIView ContentView => this;
     public virtual void PrepareForReuse() => Runtime.Send(this, "prepareForReuse", declaringClass: typeof(UITableViewCell));
 }
 
@@ -110,7 +109,6 @@ public class UICollectionViewCell : UICollectionReusableView
     public UICollectionViewCell() { }
     public UICollectionViewCell(CGRect frame) : base(frame) { }
     protected internal UICollectionViewCell(NativeHandle handle) : base(handle) { }
-    public UIView ContentView => this;
 }
 
 public class UICollectionViewLayout : NSObject { }

@@ -18,7 +18,6 @@ public class UIColor : NSObject
     readonly string _name;
     UIColor(string name) { _name = name; }
     public static UIColor Clear { get; } = new("clear");
-    public static UIColor White { get; } = new("white");
     public CGColor CGColor => new(_name);
 }
 
@@ -78,7 +77,6 @@ public class UIView : UIResponder
 
     public UIView() { }
     public UIView(CGRect frame) { _frame = frame; }
-    public UIView(NSCoder coder) { }
     protected internal UIView(NativeHandle handle) : base(handle) { }
 
     public virtual CGRect Frame { get => _frame; set => _frame = value; }
@@ -90,7 +88,6 @@ public class UIView : UIResponder
     public bool ClipsToBounds { get; set; }
     public UIColor BackgroundColor { get; set; }
     public UIColor TintColor { get; set; }
-    public nint Tag { get; set; }
     public CALayer Layer { get; } = new();
     public UIGestureRecognizer[] GestureRecognizers => _gestures.ToArray();
     public override UIResponder NextResponder => (UIResponder)OwningController ?? Superview;
@@ -118,8 +115,6 @@ public class UIView : UIResponder
         return false;
     }
 
-    public virtual void LayoutSubviews() { }
-
     public static void Animate(double duration, Action animation) => animation();
 }
 
@@ -129,7 +124,6 @@ public class UIWindow : UIView
     UIViewController _root;
 
     public UIWindow() { Hidden = true; lock (All) All.Add(this); }
-    public UIWindow(CGRect frame) : this() { Frame = frame; }
     public UIWindow(UIWindowScene scene) : this() { WindowScene = scene; Frame = new CGRect(0, 0, 390, 844); }
 
     public UIWindowScene WindowScene { get; set; }
@@ -161,22 +155,16 @@ public class UIWindow : UIView
     }
 }
 
-public class UIControl : UIView
-{
-    public UIControl() { }
-    public UIControl(CGRect frame) : base(frame) { }
-}
+public class UIControl : UIView { }
 
 public class UITextField : UIControl, IUITextInput
 {
     public override bool CanBecomeFirstResponder => true;
-    public string Text { get; set; }
 }
 
 public class UITextView : UIScrollView, IUITextInput
 {
     public override bool CanBecomeFirstResponder => true;
-    public string Text { get; set; }
 }
 
 public class UISearchBar : UIView, IUITextInput
@@ -211,12 +199,7 @@ public class UIStackView : UIView
     public void AddArrangedSubview(UIView view) => AddSubview(view);
 }
 
-public class UIRefreshControl : UIControl
-{
-    public bool Refreshing { get; private set; }
-    public void BeginRefreshing() => Refreshing = true;
-    public void EndRefreshing() => Refreshing = false;
-}
+public class UIRefreshControl : UIControl { }
 
 public interface IUIGestureRecognizerDelegate { }
 
