@@ -3,6 +3,7 @@
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
+#include <pthread.h>
 
 typedef intptr_t (*IMP)(intptr_t, intptr_t, intptr_t, intptr_t, intptr_t, intptr_t);
 typedef struct method { const char *sel; IMP imp; const char *types; struct method *next; } method;
@@ -14,11 +15,14 @@ typedef struct sel_entry { char *name; struct sel_entry *next; } sel_entry;
 static objc_class *classes;
 static sel_entry *selectors;
 static assoc *assocs;
+static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 
 const char *sel_registerName(const char *name) {
-    for (sel_entry *s = selectors; s; s = s->next) if (!strcmp(s->name, name)) return s->name;
-    sel_entry *s = calloc(1, sizeof *s);
-    s->name = strdup(name); s->next = selectors; selectors = s;
+    pthread_mutex_lock(&lock);
+    sel_entry *s = selectors;
+    while (s && strcmp(s->name, name)) s = s->next;
+    if (!s) { s = calloc(1, sizeof *s); s->name = strdup(name); s->next = selectors; selectors = s; }
+    pthread_mutex_unlock(&lock);
     return s->name;
 }
 const char *sel_getName(const char *sel) { return sel; }
@@ -57,22 +61,29 @@ IMP method_setImplementation(method *m, IMP imp) { IMP old = m->imp; m->imp = im
 
 void objc_setAssociatedObject(intptr_t obj, intptr_t key, intptr_t value, uintptr_t policy) {
     (void)policy;
-    for (assoc **p = &assocs; *p; p = &(*p)->next)
-        if ((*p)->obj == obj && (*p)->key == key) {
-            if (value) { (*p)->value = value; return; }
-            assoc *dead = *p; *p = dead->next; free(dead); return;
-        }
-    if (!value) return;
-    assoc *a = calloc(1, sizeof *a);
-    a->obj = obj; a->key = key; a->value = value; a->next = assocs; assocs = a;
+    pthread_mutex_lock(&lock);
+    assoc **p = &assocs;
+    while (*p && ((*p)->obj != obj || (*p)->key != key)) p = &(*p)->next;
+    if (*p && value) (*p)->value = value;
+    else if (*p) { assoc *dead = *p; *p = dead->next; free(dead); }
+    else if (value) {
+        assoc *a = calloc(1, sizeof *a);
+        a->obj = obj; a->key = key; a->value = value; a->next = assocs; assocs = a;
+    }
+    pthread_mutex_unlock(&lock);
 }
 intptr_t objc_getAssociatedObject(intptr_t obj, intptr_t key) {
-    for (assoc *a = assocs; a; a = a->next) if (a->obj == obj && a->key == key) return a->value;
-    return 0;
+    intptr_t value = 0;
+    pthread_mutex_lock(&lock);
+    for (assoc *a = assocs; a; a = a->next) if (a->obj == obj && a->key == key) { value = a->value; break; }
+    pthread_mutex_unlock(&lock);
+    return value;
 }
 void objc_removeAssociatedObjects(intptr_t obj) {
+    pthread_mutex_lock(&lock);
     for (assoc **p = &assocs; *p;)
         if ((*p)->obj == obj) { assoc *dead = *p; *p = dead->next; free(dead); } else p = &(*p)->next;
+    pthread_mutex_unlock(&lock);
 }
 
 /* imp_implementationWithBlock: a fixed pool of trampolines; each calls its block's invoke with the
@@ -93,9 +104,14 @@ T64(0) T64(1) T64(2) T64(3)
 static IMP tramps[] = { A64(0), A64(1), A64(2), A64(3) };
 
 IMP imp_implementationWithBlock(block *b) {
-    if (used >= (int)(sizeof tramps / sizeof *tramps)) return 0;
-    block *copy = malloc(sizeof *copy);
-    memcpy(copy, b, sizeof *copy);
-    pool[used] = copy;
-    return tramps[used++];
+    IMP imp = 0;
+    pthread_mutex_lock(&lock);
+    if (used < (int)(sizeof tramps / sizeof *tramps)) {
+        block *copy = malloc(sizeof *copy);
+        memcpy(copy, b, sizeof *copy);
+        pool[used] = copy;
+        imp = tramps[used++];
+    }
+    pthread_mutex_unlock(&lock);
+    return imp;
 }
