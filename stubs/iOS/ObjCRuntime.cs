@@ -169,7 +169,7 @@ public static class Runtime
             var offset = method.IsStatic ? 1 : 0;
             if (method.IsStatic) values[0] = target;
             for (var i = offset; i < ps.Length; i++) values[i] = FromNative(args[i - offset], ps[i].ParameterType);
-            var result = method.Invoke(method.IsStatic ? null : target, values);
+            var result = method.Invoke(method.IsStatic ? null : target, BindingFlags.DoNotWrapExceptions, null, values, null);
             return result switch
             {
                 null => IntPtr.Zero,
@@ -188,6 +188,7 @@ public static class Runtime
     {
         if (typeof(NSObject).IsAssignableFrom(type) || type.IsInterface) return GetNSObject(value);
         if (type == typeof(bool)) return (value & 0xff) != 0;
+        if (type == typeof(nint)) return (nint)value;
         if (type.IsEnum) return Enum.ToObject(type, (long)value);
         return Convert.ChangeType((long)value, type);
     }

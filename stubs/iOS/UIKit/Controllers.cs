@@ -136,7 +136,11 @@ public class UIViewController : UIResponder
     {
         var presenter = this;
         while (presenter.ParentViewController != null) presenter = presenter.ParentViewController;
-        while (presenter.OwnPresented != null) presenter = presenter.OwnPresented;
+        if (presenter.OwnPresented != null)
+        {
+            Console.WriteLine($"Warning: Attempt to present {controller.GetType().Name} on {presenter.GetType().Name} which is already presenting.");
+            return;
+        }
         if (controller.PresentingViewController != null)
             throw new ObjCException("Application tried to present modally a view controller that is already being presented.");
         _ = controller.View;
