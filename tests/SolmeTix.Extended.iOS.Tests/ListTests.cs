@@ -117,12 +117,14 @@ public class ListTests
         var list = OnMain(() => ((TabsPageVM)tabs.GetViewModel()).Tabs);
         OnMain(() =>
         {
-            Assert.Equal(["First", "Second"], tabs.ViewControllers.Select(c => c.TabBarItem.Title));
-            Assert.Same(list.DataSource[1], tabs.ViewControllers[1].GetViewModel());
+            Assert.Equal(["First", "Wrapped"], tabs.ViewControllers.Select(c => c.TabBarItem.Title));
+            Assert.Same(list.DataSource[1], tabs.ViewControllers[1].ChildViewControllers[0].GetViewModel());
             list.SelectedItemsIndexes = [1];
             Assert.Equal(1, (int)tabs.SelectedIndex);
             Host.TapTab(tabs, 0);
             Assert.Equal([0], list.SelectedItemsIndexes);
+            Host.TapTab(tabs, 1);
+            Assert.Equal([1], list.SelectedItemsIndexes);
             var old = tabs.ViewControllers[0];
             list.DataSource = [new ThirdPageVM()];
             Assert.False(old.IsViewBinded());

@@ -147,7 +147,14 @@ public class ListsViewController : UIViewController
 
 public class TabsPageVM : RecordingPageVM
 {
-    public ListFrame<ExtendedPageVM> Tabs { get; } = new() { DataSource = [new FirstPageVM(), new SecondPageVM()] };
+    public ListFrame<ExtendedPageVM> Tabs { get; } = new() { DataSource = [new FirstPageVM(), new WrappedPageVM()] };
+}
+
+// A storyboard whose initial controller is a navigation controller holding the page.
+public class WrappedPageVM : RecordingPageVM { }
+public class WrappedNavigation : UINavigationController
+{
+    public WrappedNavigation() : base(new UIViewController()) { }
 }
 
 [View]
