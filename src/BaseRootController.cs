@@ -20,12 +20,13 @@ namespace SolmeTix.Extended.iOS
 		private UIScrollView _rootScroll;
 
 		/// <summary>
-		/// Unsubscribes from keyboard notifications when the scene goes away, so a disconnected
-		/// root stops reacting to them.
+		/// Unsubscribes from keyboard and focus notifications when the scene goes away, so a
+		/// disconnected root stops reacting to them.
 		/// </summary>
 		internal void DisconnectScene()
 		{
 			KeyboardHelper.KeyboardNotificationReceived -= OnKeyboardChanged;
+			UIResponderFocusHelper.CurrentFocusChanged -= OnFocusChanged;
 		}
 
 		#endregion
@@ -79,6 +80,8 @@ namespace SolmeTix.Extended.iOS
 				_rootScroll = section;
 			}
 
+			UIResponderFocusHelper.CurrentFocusChanged += OnFocusChanged;
+
 			var app = UIApplication.SharedApplication as BindableApplication;
 			// The first page is requested only after the window is ready, and not when the scene
 			// was opened from a notification response.
@@ -119,6 +122,7 @@ namespace SolmeTix.Extended.iOS
 			if (disposing)
 			{
 				KeyboardHelper.KeyboardNotificationReceived -= OnKeyboardChanged;
+				UIResponderFocusHelper.CurrentFocusChanged -= OnFocusChanged;
 			}
 
 			base.Dispose(disposing);

@@ -232,6 +232,7 @@ namespace SolmeTix.Extended.iOS
                 return;
 
             var bundle = BundleHelper.CreateBundle(inflateBundle);
+            var dismissing = _navContoller.PresentedViewController is not null;
 
             // Pops either in the navigation controller view controllers or in the modal vc
             // And passes the underlying bundle object to any popped view model.
@@ -242,8 +243,8 @@ namespace SolmeTix.Extended.iOS
                 {
                     _navContoller.PopToViewController(controller, animated, () =>
                     {
-                        // Return the bundle only after the animation completes
-                        if (!animated)
+                        // Under a modal the dismissal returns the bundle instead
+                        if (dismissing)
                             return;
                         if (vm is null)
                             return;

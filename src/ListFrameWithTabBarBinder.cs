@@ -31,8 +31,8 @@ namespace SolmeTix.Extended.iOS
         }
 		
         /// <summary>
-        /// The old controllers are unbound before the new set replaces them, so stale pages stop
-        /// listening to their models.
+        /// The old pages, unwrapped from any navigation controller, are unbound before the new set
+        /// replaces them, so stale pages stop listening to their models.
         /// </summary>
         private void OnDataSourceChanged()
         {
@@ -40,7 +40,7 @@ namespace SolmeTix.Extended.iOS
 			{
 				foreach (var viewController in _controller.ViewControllers)
 				{
-					viewController.Unbind();
+					viewController.UnwrapFromNavigationController().Unbind();
 				}
 			}
 

@@ -1,4 +1,5 @@
 using UIKit;
+using SolmeTix.Frames.Attributes;
 
 namespace SolmeTix.Extended.iOS
 {

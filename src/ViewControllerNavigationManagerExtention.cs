@@ -24,7 +24,7 @@ namespace SolmeTix.Extended.iOS
         }
 
         public INavigationManager ExternalManager  => 
-            _navContoller.PresentingViewController.GetViewModel()?.As<INavigationManager>();
+            GetPresenter()?.GetViewModel()?.As<INavigationManager>();
 
         public ExtendedPageVM CurrentPageVM
         {
@@ -167,6 +167,7 @@ namespace SolmeTix.Extended.iOS
             bool animated = true) where T : ExtendedPageVM
         {
             var bundle = BundleHelper.CreateBundle(inflateBundle);
+            var dismissing = _navContoller.PresentedViewController != null;
             // The screen is looked up only when pop runs, so a lookup that finds nothing makes
             // this a no-op that returns null.
             Func<bool, T> pop = animated =>
@@ -175,9 +176,9 @@ namespace SolmeTix.Extended.iOS
                 if (ctrl != null)
                     _navContoller.PopToViewController(ctrl, animated, () =>
                     {
-                        // When not animated the callback returns early; in the modal case the
-                        // dismiss callback passes the result instead, so it is passed once.
-                        if (!animated) return;
+                        // In the modal case the dismiss callback passes the result instead, so
+                        // it is passed once.
+                        if (dismissing) return;
                         if (vm == null) return;
 
                         if (inflateBundle != null)
@@ -444,13 +445,7 @@ namespace SolmeTix.Extended.iOS
 
         public void Close(Action<IPageVMBundle> inflateBundle = null)
         {
-            // A presenter that is a navigation controller is swapped for its top screen, so the
-            // result reaches a page with a view model.
-            var presenting = _navContoller?.PresentingViewController;
-            if (presenting is UINavigationController navigationController)
-            {
-                presenting = navigationController.ViewControllers.LastOrDefault();
-            }
+            var presenting = GetPresenter();
 
             (_navContoller ?? Controller).DismissViewController(true, () =>
             {
@@ -467,6 +462,19 @@ namespace SolmeTix.Extended.iOS
                     }
                 }
             });
+        }
+
+        private UIViewController GetPresenter()
+        {
+            // A presenter that is a navigation controller is swapped for its top screen, so the
+            // result reaches a page with a view model.
+            var presenting = (_navContoller ?? Controller).PresentingViewController;
+            if (presenting is UINavigationController navigationController)
+            {
+                presenting = navigationController.ViewControllers.LastOrDefault();
+            }
+
+            return presenting;
         }
 
         private UIViewController ApplyStyle(UIViewController controller, TransitionStyle style,

@@ -82,6 +82,8 @@ public class KeyboardTests
                 Assert.Same(root.View.Subviews[0], root.RootScroll);
                 page.NameField.BecomeFirstResponder();
                 Assert.Equal(UIKeyboard.Height, root.RootScroll.ContentInset.Bottom);
+                page.NoteView.BecomeFirstResponder();
+                Assert.Equal(640, (double)root.RootScroll.ContentOffset.Y);
                 Host.Tap(root.RootScroll.GestureRecognizers[0]);
                 Assert.False(page.NameField.IsFirstResponder);
                 Assert.Equal(0, (double)root.RootScroll.ContentInset.Bottom);
@@ -112,6 +114,7 @@ public class KeyboardTests
             {
                 page.NameField.BecomeFirstResponder();
                 Assert.Equal(0, (double)root.RootScroll.ContentInset.Bottom);
+                Assert.False(root.RootScroll.ScrollEnabled);
                 page.NameField.ResignFirstResponder();
             });
     }

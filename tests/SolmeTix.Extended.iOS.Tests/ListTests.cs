@@ -126,8 +126,10 @@ public class ListTests
             Host.TapTab(tabs, 1);
             Assert.Equal([1], list.SelectedItemsIndexes);
             var old = tabs.ViewControllers[0];
+            var wrapped = tabs.ViewControllers[1].ChildViewControllers[0];
             list.DataSource = [new ThirdPageVM()];
             Assert.False(old.IsViewBinded());
+            Assert.False(wrapped.IsViewBinded());
             Assert.IsType<ThirdViewController>(Assert.Single(tabs.ViewControllers));
             var current = tabs.ViewControllers[0];
             scene.Navigation.SetViewControllers([], false);

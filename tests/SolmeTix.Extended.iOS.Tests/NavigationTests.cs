@@ -66,7 +66,7 @@ public class NavigationTests
         Assert.Equal(3, ((RecordingPageVM)OnMain(() => Global.CurrentPageVM)).Passed["n"]);
         Assert.Throws<Exception>(() => OnMain(() => Global.ShowViews([])));
         var first = (RecordingPageVM)OnMain(() => scene.Navigation.ViewControllers[0].GetViewModel());
-        OnMain(() => Global.GoBackTo<FirstPageVM>(inflateBundle: b => b["to"] = "first"));
+        OnMain(() => Global.GoBackTo<FirstPageVM>(inflateBundle: b => b["to"] = "first", animated: false));
         Assert.Equal("F", Stack(scene));
         Assert.Equal("first", first.Returned["to"]);
 
@@ -124,6 +124,8 @@ public class NavigationTests
         Assert.Equal("F,S", Stack(scene));
         OnMain(() => second.NavigationManager.ShowView<SecondPageVM>(NavParams.Single, inflateBundle: b => b["single"] = 1));
         Assert.Equal(1, second.Passed["single"]);
+        OnMain(() => second.NavigationManager.GoBackTo<FirstPageVM>(inflateBundle: b => b["to"] = 1, animated: false));
+        Assert.Equal(1, first.Returned["to"]);
         OnMain(() => second.NavigationManager.ShowView<ThirdPageVM>(NavParams.Push | NavParams.Clear));
         Assert.Equal("T", Stack(scene));
         var third = OnMain(() => Global.CurrentPageVM);
@@ -134,17 +136,24 @@ public class NavigationTests
     [Fact]
     public void APresentedPageClosesAndGivesItsPresenterABundle()
     {
-        var root = OnMain(() => iOSPageHelper.InstantiatePageViewController<FirstPageVM>());
-        using var scene = new Scene(() => root);
+        using var scene = new Scene();
+        OnMain(() => Global.ShowView<FirstPageVM>());
+        var first = (RecordingPageVM)OnMain(() => Global.CurrentPageVM);
         var modal = OnMain(() => iOSPageHelper.InstantiatePageViewController<SecondPageVM>().WrapInNavigationController());
-        OnMain(() => root.PresentViewController(modal, false, null));
+        OnMain(() => scene.Navigation.ViewControllers[0].PresentViewController(modal, false, null));
         var modalVM = OnMain(() => modal.UnwrapFromNavigationController().GetViewModel());
-        var rootVM = (RecordingPageVM)OnMain(() => root.GetViewModel());
-        Assert.Same(rootVM.NavigationManager, modalVM.NavigationManager.ExternalManager);
+        Assert.Same(first.NavigationManager, OnMain(() => modalVM.NavigationManager.ExternalManager));
         OnMain(() => modalVM.NavigationManager.ShowView<ThirdPageVM>());
         Assert.Equal(2, OnMain(() => modalVM.NavigationManager.ViewsCount));
         OnMain(() => modalVM.NavigationManager.Close(b => b["closed"] = true));
-        Assert.Null(OnMain(() => root.PresentedViewController));
-        Assert.Equal(true, rootVM.Returned["closed"]);
+        Assert.Equal("F", Stack(scene));
+        Assert.Equal(true, first.Returned["closed"]);
+
+        OnMain(() => first.NavigationManager.ShowView<ThirdPageVM>(NavParams.NoRule));
+        var bare = OnMain(() => Global.CurrentPageVM);
+        Assert.Same(first.NavigationManager, OnMain(() => bare.NavigationManager.ExternalManager));
+        OnMain(() => bare.NavigationManager.GoBack(b => b["bare"] = true));
+        Assert.Equal("F", Stack(scene));
+        Assert.Equal(true, first.Returned["bare"]);
     }
 }

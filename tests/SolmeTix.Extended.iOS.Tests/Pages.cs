@@ -174,7 +174,7 @@ public class KeyboardPageVM : RecordingPageVM
 public class KeyboardViewController : UIViewController
 {
     public readonly UITextField NameField = new();
-    public readonly UITextView NoteView = new();
+    public readonly UITextView NoteView = new() { Frame = new CoreGraphics.CGRect(0, 640, 390, 100) };
     public readonly UILabel PlainLabel = new();
 
     public override void LoadView()
