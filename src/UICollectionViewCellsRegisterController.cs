@@ -5,60 +5,70 @@ using SolmeTix.Extended.Core;
 
 namespace SolmeTix.Extended.iOS
 {
-    /// <summary>
-    /// Registers the collection view cells of the bundle: nibs named "CollectionViewCell_X" and
-    /// item view classes named "XCollectionViewCell", both under reuse id "X".
-    /// </summary>
     [RunsBeforeAll]
     public class UICollectionViewCellsRegisterController : BindingController<UIKit.UICollectionView, Object>
     {
-        private const string Prefix = "CollectionViewCell_";
-        private const string Suffix = "CollectionViewCell";
-        private static List<Tuple<UIKit.UINib, string>> _nibs;
-        private static List<Tuple<Type, string>> _types;
+        private static List<Tuple<UIKit.UINib, string>> _nibs = new List<Tuple<UIKit.UINib, string>>();
+        private static List<Tuple<Type, string>> _types = new List<Tuple<Type, string>>();
+        private static bool _loaded = false;
 
         protected override void Bind()
         {
-            if (_nibs == null)
+            // Bundle scanning runs once per process; every later collection view only replays the
+            // cached lists.
+            if (!_loaded)
             {
                 Load();
+
+                _loaded = true;
             }
 
-            foreach (var pair in _nibs)
+            for (int i = 0; i < _nibs.Count; i++)
             {
+                var pair = _nibs[i];
                 View.RegisterNibForCell(pair.Item1, pair.Item2);
             }
 
-            // Classes register after nibs, so a class wins over a nib with the same id.
-            foreach (var pair in _types)
+            // Classes register after nibs, so a class and a nib with the same id leave the class
+            // in effect.
+            for (int i = 0; i < _types.Count; i++)
             {
+                var pair = _types[i];
                 View.RegisterClassForCell(pair.Item1, pair.Item2);
             }
         }
 
         private static void Load()
         {
-            var nibs = new List<Tuple<UIKit.UINib, string>>();
+            // Fresh lists replace the static ones, so a rerun of Load never leaves duplicate
+            // registrations.
+            _nibs = new List<Tuple<UIKit.UINib, string>>();
+            _types = new List<Tuple<Type, string>>();
+
             foreach (var path in Foundation.NSBundle.MainBundle.PathsForResources(".nib"))
             {
                 var name = Path.GetFileNameWithoutExtension(path);
-                if (name.StartsWith(Prefix, StringComparison.OrdinalIgnoreCase))
+
+                if (name.StartsWith("CollectionViewCell_", StringComparison.OrdinalIgnoreCase))
                 {
-                    nibs.Add(Tuple.Create(UIKit.UINib.FromName(name, null), name.Substring(Prefix.Length)));
+                    // Strips the 19-character "CollectionViewCell_" prefix, so
+                    // "CollectionViewCell_Order.nib" registers under reuse id "Order".
+                    var key = name.Substring(19);
+                    _nibs.Add(Tuple.Create(UIKit.UINib.FromName(name, null), key));
                 }
             }
 
-            var types = new List<Tuple<Type, string>>();
-            foreach (var type in PageHelper.ItemViewTypes)
+            var types = PageHelper.ItemViewTypes;
+            foreach (var type in types)
             {
-                if (type.Name.EndsWith(Suffix, StringComparison.OrdinalIgnoreCase))
+                var name = type.Name;
+                if (name.EndsWith("CollectionViewCell", StringComparison.OrdinalIgnoreCase))
                 {
-                    types.Add(Tuple.Create(type, type.Name.CutWhenEndsWith(Suffix)));
+                    // A type named "OrderCollectionViewCell" registers as "Order"; the suffix
+                    // test ignores case.
+                    _types.Add(Tuple.Create(type, name.CutWhenEndsWith("CollectionViewCell")));
                 }
             }
-
-            _types = types;
-            _nibs = nibs;
         }
     }
 }

@@ -10,41 +10,29 @@ namespace SolmeTix.Extended.iOS
     /// </summary>
     public static class UITableViewCellOverrides
     {
-        private static PrepareForReuseOverride _prepareForReuseOverride;
-
-        internal static void OverridePrepareForReuse()
-        {
-            _prepareForReuseOverride = new PrepareForReuseOverride(nameof(UITableViewCell));
-        }
-    }
-
-    /// <summary>
-    /// Replaces prepareForReuse of one class of reusable views: after the original runs, the view
-    /// is unbound if it is still bound.
-    /// </summary>
-    internal sealed class PrepareForReuseOverride
-    {
         [MonoNativeFunctionWrapper]
         private delegate void PrepareForReuseDelegate(NativeHandle self, NativeHandle selector);
 
         private delegate void CapturedPrepareForReuseDelegate(NativeHandle block, NativeHandle self);
 
-        // Held here so the block's delegate lives as long as the override.
-        private readonly CapturedPrepareForReuseDelegate _captured;
-        private readonly MethodInjector _injector;
+        private static MethodInjector _prepareForReuseInjector;
 
-        internal PrepareForReuseOverride(string className)
+        [MonoPInvokeCallback(typeof(CapturedPrepareForReuseDelegate))]
+        private static void PrepareForReuseOverride(NativeHandle block, NativeHandle self)
         {
-            _captured = PrepareForReuse;
-            _injector = new MethodInjector(className, "prepareForReuse", typeof(PrepareForReuseDelegate), _captured);
+            ((PrepareForReuseDelegate)_prepareForReuseInjector.Original).Invoke(self, _prepareForReuseInjector.SelectorHandle);
+
+            var cell = self.OfType<UITableViewCell>();
+            if (cell != null && cell.IsViewBinded()) cell.Unbind();
         }
 
-        private void PrepareForReuse(NativeHandle block, NativeHandle self)
+        internal static void OverridePrepareForReuse()
         {
-            ((PrepareForReuseDelegate)_injector.Original).Invoke(self, _injector.SelectorHandle);
-
-            var view = self.OfType<UIView>();
-            if (view != null && view.IsViewBinded()) view.Unbind();
+            _prepareForReuseInjector = new MethodInjector(
+                nameof(UITableViewCell),
+                "prepareForReuse",
+                typeof(PrepareForReuseDelegate),
+                (CapturedPrepareForReuseDelegate)PrepareForReuseOverride);
         }
     }
 }

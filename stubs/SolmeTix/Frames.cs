@@ -84,7 +84,7 @@ namespace SolmeTix
         public string DisplayText { get => _displayText; set => Set(ref _displayText, value, nameof(DisplayText)); }
     }
 
-    public enum EditorRequestType { Done, Next, Go, Search, Send }
+    public enum EditorRequestType { Next }
 
     public interface ITextEditorFrame : IFrame
     {
@@ -117,7 +117,6 @@ namespace SolmeTix
     public interface IListFrame : IFrame, IExtendableVM
     {
         IList Items { get; }
-        int[] SelectedItemsIndexes { get; set; }
         event Action DataSourceChanged;
         string GetCategory(object item);
         string GetCategoryStyle(string category);
@@ -215,11 +214,7 @@ namespace SolmeTix.Extended.Core
         public void SetHidden(bool hidden) => Set(ref _hidden, hidden, nameof(Hidden));
     }
 
-    public interface IApplicationView
-    {
-        ApplicationVM Model { get; }
-        IKeyboardFrame InitializeKeyboard();
-    }
+    public interface IApplicationView { }
 
     public interface IApplicationManager
     {

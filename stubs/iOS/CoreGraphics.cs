@@ -25,7 +25,6 @@ namespace CoreGraphics
         public nfloat Height => Size.Height;
         public nfloat GetMidX() => X + Width / 2;
         public nfloat GetMidY() => Y + Height / 2;
-        public static readonly CGRect Empty = default;
         public override string ToString() => $"{{{X}, {Y}, {Width}, {Height}}}";
     }
 

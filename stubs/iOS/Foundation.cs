@@ -88,8 +88,7 @@ public class NSThread : NSObject
 {
     public static bool IsMain => Thread.CurrentThread == MainLoop.Thread;
     public static NSThread MainThread { get; } = new();
-    public bool IsCancelled { get; private set; }
-    public void Cancel() => IsCancelled = true;
+    public void Cancel() { }
 }
 
 public class NSString : NSObject
@@ -98,7 +97,9 @@ public class NSString : NSObject
     public NSString(string value) { _value = value; }
     public override string ToString() => _value;
     public static implicit operator string(NSString s) => s?._value;
-    public static explicit operator NSString(string s) => s == null ? null : new NSString(s);
+    // isEqual: of NSString compares the text.
+    public override bool Equals(object obj) => obj is NSString s && s._value == _value;
+    public override int GetHashCode() => _value?.GetHashCode() ?? 0;
 }
 
 public class NSNumber : NSValue

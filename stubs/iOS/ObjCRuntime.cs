@@ -13,7 +13,6 @@ public readonly struct NativeHandle : IEquatable<NativeHandle>
     readonly IntPtr _handle;
     public static readonly NativeHandle Zero = default;
     public NativeHandle(IntPtr handle) { _handle = handle; }
-    public IntPtr Handle => _handle;
     public static implicit operator IntPtr(NativeHandle h) => h._handle;
     public static implicit operator NativeHandle(IntPtr h) => new(h);
     public static bool operator ==(NativeHandle a, NativeHandle b) => a._handle == b._handle;
@@ -27,7 +26,7 @@ public readonly struct NativeHandle : IEquatable<NativeHandle>
 [AttributeUsage(AttributeTargets.Class)]
 public sealed class CategoryAttribute(Type type) : Attribute { public Type Type { get; } = type; }
 [AttributeUsage(AttributeTargets.Method)]
-public sealed class MonoPInvokeCallbackAttribute(Type delegateType) : Attribute { public Type DelegateType { get; } = delegateType; }
+public sealed class MonoPInvokeCallbackAttribute : Attribute { public MonoPInvokeCallbackAttribute(Type delegateType) { } }
 [AttributeUsage(AttributeTargets.Delegate)]
 public sealed class MonoNativeFunctionWrapperAttribute : Attribute { }
 

@@ -6,7 +6,7 @@
 #include <pthread.h>
 
 typedef intptr_t (*IMP)(intptr_t, intptr_t, intptr_t, intptr_t, intptr_t, intptr_t);
-typedef struct method { const char *sel; IMP imp; const char *types; struct method *next; } method;
+typedef struct method { const char *sel; IMP imp; struct method *next; } method;
 typedef struct objc_class { const char *name; struct objc_class *super; method *methods; struct objc_class *next; } objc_class;
 typedef struct assoc { intptr_t obj, key, value; struct assoc *next; } assoc;
 typedef struct block { void *isa; int flags, reserved; void *invoke; void *descriptor; void *context; } block;
@@ -25,7 +25,6 @@ const char *sel_registerName(const char *name) {
     pthread_mutex_unlock(&lock);
     return s->name;
 }
-const char *sel_getName(const char *sel) { return sel; }
 
 objc_class *objc_getClass(const char *name) {
     for (objc_class *c = classes; c; c = c->next) if (!strcmp(c->name, name)) return c;
@@ -39,8 +38,6 @@ objc_class *objc_allocateClassPair(objc_class *super, const char *name, size_t e
     return c;
 }
 void objc_registerClassPair(objc_class *c) { c->next = classes; classes = c; }
-objc_class *class_getSuperclass(objc_class *c) { return c ? c->super : 0; }
-const char *class_getName(objc_class *c) { return c ? c->name : "nil"; }
 
 static method *own_method(objc_class *c, const char *sel) {
     for (method *m = c->methods; m; m = m->next) if (m->sel == sel) return m;
@@ -51,9 +48,10 @@ method *class_getInstanceMethod(objc_class *c, const char *sel) {
     return 0;
 }
 int class_addMethod(objc_class *c, const char *sel, IMP imp, const char *types) {
+    (void)types;
     if (!c || own_method(c, sel)) return 0;
     method *m = calloc(1, sizeof *m);
-    m->sel = sel; m->imp = imp; m->types = types ? strdup(types) : 0; m->next = c->methods; c->methods = m;
+    m->sel = sel; m->imp = imp; m->next = c->methods; c->methods = m;
     return 1;
 }
 IMP method_getImplementation(method *m) { return m ? m->imp : 0; }

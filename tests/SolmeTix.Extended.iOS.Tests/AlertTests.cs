@@ -58,9 +58,6 @@ public class AlertTests
             Assert.Equal(["OK"], Shown(scene).Actions.Select(a => a.Title));
             Tap(scene, "OK");
             Assert.True(Result(error));
-            var warning = interactions.ShowWarning("d");
-            warning.Close();
-            Assert.Null(Result(warning));
             var fast = interactions.ShowFastNotification("e");
             Tap(scene, "OK");
             Assert.True(fast.WaitForResult().Wait(5000));

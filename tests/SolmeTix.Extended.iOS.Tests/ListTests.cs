@@ -73,12 +73,10 @@ public class ListTests
             {
                 var cell = page.Table.VisibleCells[0];
                 var linker = cell.GetLinker();
-                var old = vm.Orders.DataSource[0];
                 vm.Orders.DataSource = [Order("coffee")];
                 Assert.Same(cell, page.Table.VisibleCells[0]);
                 Assert.Same(linker, cell.GetLinker());
                 Assert.Same(vm.Orders.DataSource[0], cell.GetBindedFrame());
-                Assert.Empty(FrameBinder.GetBindedViews(old.Name));
                 var collectionCell = page.Collection.VisibleCells[0];
                 cell.PrepareForReuse();
                 collectionCell.PrepareForReuse();

@@ -52,6 +52,7 @@ public class SceneTests
         Assert.True(App.SceneContext.IsActive);
         OnMain(() => Host.ResignActive(scene.Delegate, scene.WindowScene));
         Assert.False(App.SceneContext.IsActive);
+        OnMain(() => Host.Activate(scene.Delegate, scene.WindowScene));
         OnMain(() => Host.EnterBackground(scene.Delegate, scene.WindowScene));
         Assert.False(App.SceneContext.IsActive);
     }

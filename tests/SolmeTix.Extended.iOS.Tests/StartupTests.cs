@@ -19,7 +19,7 @@ public class StartupTests
         Assert.Same(TestModule.Stylization, Service<INavStylizationService>.GetInstance());
         Assert.IsType<iOSViewFactory>(Service<IViewFactory>.GetInstance());
         Assert.Same(app.Model, FrameBinder.GetBindedFrame(app));
-        Assert.Equal("test", app.LaunchOptions.Values.Cast<object>().Single().ToString());
+        Assert.Equal("test", app.LaunchOptions[new NSString("launch")].ToString());
         Assert.Null(app.DefaultNavigationBarType);
     }
 

@@ -148,8 +148,15 @@ static class Defaults
     {
         "becomeFirstResponder" => ((UIResponder)self).NativeBecome() ? 1 : 0,
         "resignFirstResponder" => ((UIResponder)self).NativeResign() ? 1 : 0,
-        "navigationBar:shouldPopItem:" => ((UINavigationController)self).PopViewController(true) != null ? 1 : 1,
+        "navigationBar:shouldPopItem:" => ShouldPopItem((UINavigationController)self),
         "setValue:forUndefinedKey:" => throw new ObjCException($"[{self.GetType().Name} setValue:forUndefinedKey:]: this class is not key value coding-compliant for the key {Runtime.GetNSObject(b)}."),
         _ => IntPtr.Zero,
     };
+
+    // UIKit's default pops the top page and answers YES.
+    static IntPtr ShouldPopItem(UINavigationController controller)
+    {
+        controller.PopViewController(true);
+        return 1;
+    }
 }

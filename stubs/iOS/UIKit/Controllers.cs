@@ -6,10 +6,10 @@ using ObjCRuntime;
 
 namespace UIKit;
 
-public enum UIModalPresentationStyle { FullScreen = 0, PageSheet, FormSheet, CurrentContext, Custom, OverFullScreen, OverCurrentContext, Popover, BlurOverFullScreen, None = -1, Automatic = -2 }
-public enum UIPopoverArrowDirection : ulong { Up = 1, Down = 2, Left = 4, Right = 8, Any = 15, Unknown = ulong.MaxValue }
-public enum UIAlertControllerStyle { ActionSheet, Alert }
-public enum UIAlertActionStyle { Default, Cancel, Destructive }
+public enum UIModalPresentationStyle { Popover = 7, None = -1, Automatic = -2 }
+public enum UIPopoverArrowDirection : ulong { }
+public enum UIAlertControllerStyle { Alert = 1 }
+public enum UIAlertActionStyle { Default, Cancel }
 
 public interface IUIViewControllerTransitionCoordinatorContext { }
 public interface IUIViewControllerTransitionCoordinator
@@ -55,14 +55,12 @@ static class Appearance
 public class UIViewController : UIResponder
 {
     UIView _view;
-    readonly List<UIViewController> _children = new();
     internal UIViewController OwnPresented;
     UINavigationItem _navigationItem;
     UITabBarItem _tabBarItem;
     UIPopoverPresentationController _popover;
 
     public UIViewController() { }
-    protected UIViewController(NSObjectFlag flag) : base(flag) { }
     protected internal UIViewController(NativeHandle handle) : base(handle) { }
 
     public UIView View
@@ -104,17 +102,10 @@ public class UIViewController : UIResponder
     {
         get { for (var p = ParentViewController; p != null; p = p.ParentViewController) if (p is UINavigationController n) return n; return null; }
     }
-    public virtual UIViewController[] ChildViewControllers => _children.ToArray();
-    internal virtual IEnumerable<UIViewController> VisibleChildren => _children;
-    internal virtual void RemoveChild(UIViewController child) => _children.Remove(child);
+    public virtual UIViewController[] ChildViewControllers => [];
+    internal virtual IEnumerable<UIViewController> VisibleChildren => [];
+    internal virtual void RemoveChild(UIViewController child) { }
 
-    public void AddChildViewController(UIViewController child)
-    {
-        child.RemoveFromParentViewController();
-        child.WillMoveToParentViewController(this);
-        _children.Add(child);
-        child.ParentViewController = this;
-    }
     public void RemoveFromParentViewController()
     {
         if (ParentViewController == null) return;
@@ -145,19 +136,20 @@ public class UIViewController : UIResponder
             throw new ObjCException("Application tried to present modally a view controller that is already being presented.");
         _ = controller.View;
         var host = presenter.IsViewLoaded ? presenter.View.Window : null;
+        // On a phone's compact width a popover shows full screen unless its delegate answers None.
+        var popover = controller._popover?.Delegate is NSObject d && d.RespondsToSelector(new Selector("adaptivePresentationStyleForPresentationController:"))
+            && (int)Runtime.Send(d, "adaptivePresentationStyleForPresentationController:", controller._popover.Handle) == (int)UIModalPresentationStyle.None;
         controller.IsBeingPresented = true;
         Appearance.Change(() =>
         {
             presenter.OwnPresented = controller;
             controller.PresentingViewController = presenter;
             var content = controller.View;
-            if (controller.ModalPresentationStyle == UIModalPresentationStyle.Popover)
+            if (popover)
                 for (var i = 0; i < 3; i++) { var wrapper = new UIView(content.Frame); wrapper.AddSubview(content); content = wrapper; }
             host?.AddSubview(content);
         });
         controller.IsBeingPresented = false;
-        if (controller._popover?.Delegate is NSObject d && d.RespondsToSelector(new Selector("adaptivePresentationStyleForPresentationController:")))
-            controller._popover.AdaptiveStyle = (UIModalPresentationStyle)(int)Runtime.Send(d, "adaptivePresentationStyleForPresentationController:", controller._popover.Handle);
         completion?.Invoke();
     }
 
@@ -194,7 +186,6 @@ public interface IUIPopoverPresentationControllerDelegate { }
 public class UIPopoverPresentationController : UIPresentationController
 {
     internal UIPopoverPresentationController(UIViewController presented) : base(presented) { }
-    internal UIModalPresentationStyle? AdaptiveStyle;
     public UIPopoverArrowDirection PermittedArrowDirections { get; set; }
     public UIView SourceView { get; set; }
     public CGRect SourceRect { get; set; }
@@ -295,9 +286,6 @@ public class UITabBarController : UIViewController
     UIViewController[] _controllers;
     nint _selected;
     readonly UIView _container = new(new CGRect(0, 0, 390, 794));
-
-    public UITabBarController() { }
-    protected internal UITabBarController(NativeHandle handle) : base(handle) { }
 
     public UITabBar TabBar { get; } = new();
     public event EventHandler<UITabBarSelectionEventArgs> ViewControllerSelected;

@@ -6,7 +6,6 @@ using ObjCRuntime;
 
 namespace UIKit;
 
-public enum UICollectionElementKindSection { Header, Footer }
 public static class UICollectionElementKindSectionKey
 {
     public static readonly NSString Header = new("UICollectionElementKindSectionHeader");
@@ -28,7 +27,7 @@ class ReuseRegistry
         s.Push(view);
     }
 
-    public T Dequeue<T>(string id, Func<T, string> reuseIdOf, Action<T, string> setId, Action<T> prepare) where T : NSObject
+    public T Dequeue<T>(string id, Action<T, string> setId, Action<T> prepare) where T : NSObject
     {
         if (_pool.TryGetValue(id, out var s) && s.Count > 0) { var reused = (T)s.Pop(); prepare(reused); return reused; }
         if (!_makers.TryGetValue(id, out var make))
@@ -41,9 +40,6 @@ class ReuseRegistry
 
 public class UITableViewCell : UIView
 {
-    public UITableViewCell() { }
-    public UITableViewCell(CGRect frame) : base(frame) { }
-    protected internal UITableViewCell(NativeHandle handle) : base(handle) { }
     public string ReuseIdentifier { get; internal set; }
     public virtual void PrepareForReuse() => Runtime.Send(this, "prepareForReuse", declaringClass: typeof(UITableViewCell));
 }
@@ -63,8 +59,6 @@ public class UITableView : UIScrollView
     readonly List<UITableViewCell> _cells = new();
     readonly List<UIView> _headers = new(), _footers = new();
 
-    public UITableView() { }
-    public UITableView(CGRect frame) : base(frame) { }
     public UITableViewSource Source { get; set; }
     public UITableViewCell[] VisibleCells => _cells.ToArray();
     public UIView[] Headers => _headers.ToArray();
@@ -74,7 +68,7 @@ public class UITableView : UIScrollView
     public void RegisterNibForCellReuse(UINib nib, string reuseIdentifier) => _reuse.Register(nib, reuseIdentifier);
 
     public UITableViewCell DequeueReusableCell(string reuseIdentifier, NSIndexPath indexPath)
-        => _reuse.Dequeue<UITableViewCell>(reuseIdentifier, c => c.ReuseIdentifier, (c, id) => c.ReuseIdentifier = id, c => c.PrepareForReuse());
+        => _reuse.Dequeue<UITableViewCell>(reuseIdentifier, (c, id) => c.ReuseIdentifier = id, c => c.PrepareForReuse());
 
     public void ReloadData()
     {
@@ -97,18 +91,12 @@ public class UITableView : UIScrollView
 
 public class UICollectionReusableView : UIView
 {
-    public UICollectionReusableView() { }
-    public UICollectionReusableView(CGRect frame) : base(frame) { }
-    protected internal UICollectionReusableView(NativeHandle handle) : base(handle) { }
     public string ReuseIdentifier { get; internal set; }
     public virtual void PrepareForReuse() => Runtime.Send(this, "prepareForReuse", declaringClass: typeof(UICollectionReusableView));
 }
 
 public class UICollectionViewCell : UICollectionReusableView
 {
-    public UICollectionViewCell() { }
-    public UICollectionViewCell(CGRect frame) : base(frame) { }
-    protected internal UICollectionViewCell(NativeHandle handle) : base(handle) { }
 }
 
 public class UICollectionViewLayout : NSObject { }
@@ -141,14 +129,13 @@ public class UICollectionView : UIScrollView
     public void RegisterClassForCell(Type cellType, string reuseIdentifier) => _cellReuse.Register(cellType, reuseIdentifier);
     public void RegisterNibForCell(UINib nib, string reuseIdentifier) => _cellReuse.Register(nib, reuseIdentifier);
     public void RegisterClassForSupplementaryView(Type cellType, NSString kind, string reuseIdentifier) => Supplementary(kind).Register(cellType, reuseIdentifier);
-    public void RegisterNibForSupplementaryView(UINib nib, NSString kind, string reuseIdentifier) => Supplementary(kind).Register(nib, reuseIdentifier);
     ReuseRegistry Supplementary(string kind) => _supplementary.TryGetValue(kind, out var r) ? r : _supplementary[kind] = new();
 
     public UICollectionViewCell DequeueReusableCell(string reuseIdentifier, NSIndexPath indexPath)
-        => _cellReuse.Dequeue<UICollectionViewCell>(reuseIdentifier, c => c.ReuseIdentifier, (c, id) => c.ReuseIdentifier = id, c => c.PrepareForReuse());
+        => _cellReuse.Dequeue<UICollectionViewCell>(reuseIdentifier, (c, id) => c.ReuseIdentifier = id, c => c.PrepareForReuse());
 
     public UICollectionReusableView DequeueReusableSupplementaryView(NSString kind, string identifier, NSIndexPath indexPath)
-        => Supplementary(kind).Dequeue<UICollectionReusableView>(identifier, c => c.ReuseIdentifier, (c, id) => c.ReuseIdentifier = id, c => c.PrepareForReuse());
+        => Supplementary(kind).Dequeue<UICollectionReusableView>(identifier, (c, id) => c.ReuseIdentifier = id, c => c.PrepareForReuse());
 
     public void ReloadData()
     {

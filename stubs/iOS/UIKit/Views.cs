@@ -77,7 +77,6 @@ public class UIView : UIResponder
 
     public UIView() { }
     public UIView(CGRect frame) { _frame = frame; }
-    protected internal UIView(NativeHandle handle) : base(handle) { }
 
     public virtual CGRect Frame { get => _frame; set => _frame = value; }
     public CGRect Bounds => new(CGPoint.Empty, _frame.Size);
@@ -206,7 +205,6 @@ public interface IUIGestureRecognizerDelegate { }
 public class UIGestureRecognizer : NSObject
 {
     readonly Action _action;
-    public UIGestureRecognizer() { }
     public UIGestureRecognizer(Action action) { _action = action; }
     public IUIGestureRecognizerDelegate Delegate { get; set; }
     public UIView View { get; internal set; }
@@ -232,7 +230,6 @@ public class UIBarItem : NSObject
 
 public class UIBarButtonItem : UIBarItem
 {
-    public UIBarButtonItem() { }
     public UIBarButtonItem(UIView customView) { CustomView = customView; }
     public UIView CustomView { get; set; }
 }
