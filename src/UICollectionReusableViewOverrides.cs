@@ -5,8 +5,8 @@ using UIKit;
 namespace SolmeTix.Extended.iOS
 {
     /// <summary>
-    /// A reused collection cell or supplementary view is unbound from its previous item before it is bound again; its linker
-    /// stays, so its bindings are extracted only once.
+    /// A reused collection cell or supplementary view is unbound from its previous item before it
+    /// is bound again; its linker stays, so its bindings are extracted only once.
     /// </summary>
     public static class UICollectionReusableViewOverrides
     {
