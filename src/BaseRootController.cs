@@ -61,8 +61,8 @@ namespace SolmeTix.Extended.iOS
             _layoutView.RemoveFromSuperview();
 
             var section = View.FindChildViewOfType<UIScrollView>(true);
-			// A scroll view tagged "RootScroll" is reused as is; otherwise a new scroll view is
-			// made to host the layout view.
+			// A scroll view tagged "RootScroll" is reused to host the layout view; otherwise a new
+			// scroll view is made for it.
 			if (section?.GetAssociatedObject<NSObject>("RootScroll") == null)
 			{
 				_rootScroll = new UIScrollView(_layoutView.Frame);
@@ -78,6 +78,7 @@ namespace SolmeTix.Extended.iOS
 			else
 			{
 				_rootScroll = section;
+				_rootScroll.Add(_layoutView);
 			}
 
 			UIResponderFocusHelper.CurrentFocusChanged += OnFocusChanged;

@@ -427,7 +427,9 @@ namespace SolmeTix.Extended.iOS
                 _navContoller.PresentViewController(newController, animated, () =>
                 {
                     // We remove everything, so in case this was an addition for the animation. We remove the previous controllers
-                    _navContoller.PopToViewController(backViewController, false);
+                    // Without a back controller on the stack nothing is popped.
+                    if (backViewController is not null)
+                        _navContoller.PopToViewController(backViewController, false);
                 });
             else
                 _navContoller.SetViewControllers(ReplaceAllAfter(_navContoller.ViewControllers, backViewController, newController), animated);
@@ -549,8 +551,8 @@ namespace SolmeTix.Extended.iOS
 
         /// <summary>
         /// The content view gets the radius and no shadow. Ancestors reached while depth is below 2
-        /// are also made transparent and rounded. Recursion stops at depth 0 or at a view with no
-        /// subviews.
+        /// are also made transparent and rounded. Recursion stops below depth 0 or at a view with no
+        /// subviews, so from three levels up with depth 2 it reaches the content view.
         /// </summary>
         void SetupRadius(UIView initialView, UIView view, nfloat radius, int depth)
         {
@@ -578,11 +580,11 @@ namespace SolmeTix.Extended.iOS
 
             if (view.Subviews.IsNullOrEmpty())
                 return;
-            if (depth == 0)
+            if (depth < 0)
                 return;
 
             for (int i = 0; i < view.Subviews.Length; i++)
-                SetupRadius(initialView, view.Subviews[i], radius, depth = depth - 1);
+                SetupRadius(initialView, view.Subviews[i], radius, depth - 1);
         }
 
         INavStylizationService NavStylizationService => Service<INavStylizationService>.GetInstance();

@@ -25,9 +25,10 @@ namespace SolmeTix.Extended.iOS
         }
 
         /// <summary>
-        /// The runtime compares keys by pointer, so each string must always map to the same handle.
+        /// The runtime compares keys by pointer, so each string must always map to the same handle;
+        /// the key objects are kept alive here so that handle is never freed and reused.
         /// </summary>
-        static readonly Dictionary<string, NativeHandle> _keyHandles = new Dictionary<string, NativeHandle>();
+        static readonly Dictionary<string, NSString> _keyHandles = new Dictionary<string, NSString>();
 
         [DllImport("/usr/lib/libobjc.dylib")]
         static extern void objc_setAssociatedObject(NativeHandle obj, NativeHandle key, NativeHandle value, AssociationPolicy policy);
@@ -41,8 +42,7 @@ namespace SolmeTix.Extended.iOS
         }
 
         /// <summary>
-        /// The first NSString seen for a text becomes its key, and its handle is cached without
-        /// being retained here.
+        /// The first NSString seen for a text becomes its key and is kept in the cache.
         /// </summary>
         public static void SetAssociatedObject(this NSObject @object, NSString key, NSObject value)
         {
@@ -94,9 +94,9 @@ namespace SolmeTix.Extended.iOS
         {
             if (_keyHandles.TryGetValue(key.ToString(), out var strKey))
             {
-                return strKey;
+                return strKey.Handle;
             }
-            _keyHandles[key.ToString()] = key.Handle;
+            _keyHandles[key.ToString()] = key;
             return key.Handle;
         }
 
@@ -104,11 +104,10 @@ namespace SolmeTix.Extended.iOS
         {
             if (_keyHandles.TryGetValue(key, out var strKey))
             {
-                return strKey;
+                return strKey.Handle;
             }
-            // The new NSString keeps its handle valid, since the cache holds only the handle.
             var newKey = new NSString(key);
-            _keyHandles[key] = newKey.Handle;
+            _keyHandles[key] = newKey;
             return newKey.Handle;
         }
     }

@@ -21,13 +21,11 @@ namespace SolmeTix.Extended.iOS
         [MonoNativeFunctionWrapper]
         private delegate void DidMoveToParentViewControllerDelegate(NativeHandle self, NativeHandle selector, NativeHandle parent);
 
-        /// <summary>
-        /// Unlike the other hooks, this one never calls the original didMoveToParentViewController:
-        /// implementation; only the subscribers and the unbind below run.
-        /// </summary>
         [MonoPInvokeCallback(typeof(CapturedDidMoveToParentViewControllerDelegate))]
         private static void DidMoveToParentViewControllerOverride(NativeHandle block, NativeHandle self, NativeHandle parent)
         {
+            ((DidMoveToParentViewControllerDelegate)_didMoveToParentViewControllerInjector.Original).Invoke(self, _didMoveToParentViewControllerInjector.SelectorHandle, parent);
+
             var selfView = self.OfType<UIViewController>();
             if (selfView == null) return;
             var parentView = parent.OfType<UIViewController>();
@@ -184,6 +182,11 @@ namespace SolmeTix.Extended.iOS
                 var visibleVC = _navController.VisibleViewController;
                 if (visibleVC == null) return false;
 
+                // The root controller cannot be popped; letting the swipe start there can leave
+                // the stack in a stuck transition. Checked first, so no view model handles a back
+                // press that can't happen.
+                if (_navController.ViewControllers != null && _navController.ViewControllers.Length <= 1) return false;
+
                 var viewModel = UIViewControllerOverrides.GetViewModel(visibleVC);
                 // Pages with no view model keep the default swipe behaviour.
                 if (viewModel == null) return true;
@@ -191,10 +194,6 @@ namespace SolmeTix.Extended.iOS
                 // HandleBackPressed returning true means the view model consumed the back action,
                 // so the swipe is refused.
                 if (viewModel.HandleBackPressed()) return false;
-                
-                // The root controller cannot be popped; letting the swipe start there can leave
-                // the stack in a stuck transition.
-                if (_navController.ViewControllers != null && _navController.ViewControllers.Length <= 1) return false;
 
                 return true;
             }

@@ -253,7 +253,7 @@ namespace SolmeTix.Extended.iOS
             if (lastController != null && navParameters.HasFlag(NavParams.Single))
             {
                 var vm = lastController.GetViewModel();
-                if (vm.GetType() == typeof(T))
+                if (vm?.GetType() == typeof(T))
                 {
                     if (bundle != null)
                         vm.PassArguments(bundle);
@@ -352,13 +352,13 @@ namespace SolmeTix.Extended.iOS
                 controller.SetBundle(bundle);
             }
 
-            // If no screen of BACK_TYPE is found, the controller is null, and the pop and the
-            // replace receive null.
+            // If no screen of BACK_TYPE is found, the controller is null: the modal case pops
+            // nothing, and the replace keeps only the new screen.
             var (backViewController, backBM) = FindViewController<BACK_TYPE>(vmTag);
             if (!addToBackStack)
             {
                 _navContoller.PresentViewController(controller, animated,
-                    () => { _navContoller.PopToViewController(backViewController, false); });
+                    () => { if (backViewController != null) _navContoller.PopToViewController(backViewController, false); });
             }
             else
             {

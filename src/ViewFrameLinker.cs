@@ -99,7 +99,11 @@ namespace SolmeTix.Extended.iOS
         {
             var context = Context;
             if (context == null) return;
+            // The extra parameters are put back after the unbind clears them, so views bound
+            // through them are bound again.
+            var extraParameters = new Dictionary<string, object>(ExtraParameters);
             UnbindContext();
+            foreach (var extra in extraParameters) ExtraParameters[extra.Key] = extra.Value;
             // Re-resolves every frame name against the same context, picking up sub-frames
             // replaced since the last bind.
             BindContext(context);

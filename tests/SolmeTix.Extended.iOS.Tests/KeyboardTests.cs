@@ -94,6 +94,18 @@ public class KeyboardTests
     }
 
     [Fact]
+    public void ATaggedRootScrollIsReusedToHostTheLayout()
+    {
+        var root = OnMain(() => new TaggedScrollRoot());
+        using var scene = new Scene(() => root);
+        OnMain(() =>
+        {
+            Assert.Same(root.Tagged, root.RootScroll);
+            Assert.Same(root.Tagged, root.Layout.Superview);
+        });
+    }
+
+    [Fact]
     public void APageCanShrinkOnTheKeyboardOrIgnoreIt()
     {
         var (scene, root, page, _) = ShowPage(p => p.SetAssociatedObject(AssociatingKeys.ShouldAnimateFrameOnKeyboard, NSNumber.FromBoolean(true)));

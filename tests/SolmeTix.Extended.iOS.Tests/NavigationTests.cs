@@ -74,6 +74,9 @@ public class NavigationTests
         Assert.Equal("F,T", Stack(scene));
         OnMain(() => { Global.ShowView<SecondPageVM>(); Global.GoBackToAndShowView<FirstPageVM, ThirdPageVM>(true); });
         Assert.Equal("F,T", Stack(scene));
+        OnMain(() => Global.GoBackToAndShowView<SecondPageVM, FirstPageVM>(false));
+        Assert.Equal("F,T+F", Stack(scene));
+        OnMain(() => Global.GoBack());
         OnMain(() => Global.GoBackToRootAndShowView<SecondPageVM>(false));
         Assert.Equal("F", Stack(scene).Split('+')[0]);
         Assert.Equal("F+S", Stack(scene));
@@ -122,6 +125,9 @@ public class NavigationTests
         OnMain(() => second.NavigationManager.GoBack(b => b["below"] = 1));
         Assert.Equal(1, first.Returned["below"]);
         Assert.Equal("F,S", Stack(scene));
+        OnMain(() => second.NavigationManager.GoBackToAndShowView<ThirdPageVM, FirstPageVM>(false));
+        Assert.Equal("F,S+F", Stack(scene));
+        OnMain(() => second.NavigationManager.GoBack());
         OnMain(() => second.NavigationManager.ShowView<SecondPageVM>(NavParams.Single, inflateBundle: b => b["single"] = 1));
         Assert.Equal(1, second.Passed["single"]);
         OnMain(() => second.NavigationManager.GoBackTo<FirstPageVM>(inflateBundle: b => b["to"] = 1, animated: false));

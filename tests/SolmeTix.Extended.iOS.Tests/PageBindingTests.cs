@@ -110,6 +110,8 @@ public class PageBindingTests
             linker.BindContext(vm);
             Assert.Same(vm.Form, linked.GetBindedFrame());
             Assert.Same(vm.Title, extra.GetBindedFrame());
+            linker.RebindCurrentContext();
+            Assert.Same(vm.Title, extra.GetBindedFrame());
             Assert.Throws<Exception>(() => linker.BindContext(new FormPageVM()));
             linker.UnbindContext();
             Assert.False(linked.IsViewBinded());

@@ -15,7 +15,7 @@ public class RecordingPageVM : ExtendedPageVM
     public override void ReturnArguments(IPageVMBundle bundle) { Returned = bundle; Calls.Add("return"); }
     public override void OnResume() => Calls.Add("resume");
     public override void OnPause() => Calls.Add("pause");
-    public override bool HandleBackPressed() => VetoBack;
+    public override bool HandleBackPressed() { Calls.Add("back"); return VetoBack; }
 }
 
 public class FirstPageVM : RecordingPageVM { }
@@ -192,4 +192,19 @@ public class TestRoot : BaseRootController
 {
     public int InitialViewRequests;
     protected override void InitialViewRequested() => InitialViewRequests++;
+}
+
+// A root whose own view already holds a scroll view tagged as the root scroll.
+public class TaggedScrollRoot : TestRoot
+{
+    public readonly UIScrollView Tagged = new();
+    public UIView Layout;
+
+    public override void LoadView()
+    {
+        base.LoadView();
+        Layout = View.Subviews[0];
+        Tagged.SetAssociatedObject(AssociatingKeys.RootScroll, Foundation.NSNumber.FromBoolean(true));
+        View.AddSubview(Tagged);
+    }
 }

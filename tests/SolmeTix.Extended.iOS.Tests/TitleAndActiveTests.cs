@@ -75,5 +75,6 @@ public class TitleAndActiveTests
         Assert.True(OnMain(() => Host.SwipeBack(scene.Navigation)));
         Assert.False(OnMain(() => Host.SwipeBack(scene.Navigation)));
         Assert.Same(first, OnMain(() => scene.Navigation.TopViewController));
+        Assert.DoesNotContain("back", OnMain(() => (RecordingPageVM)first.GetViewModel()).Calls);
     }
 }
