@@ -478,8 +478,7 @@ namespace SolmeTix.Extended.iOS
         /// </summary>
         UIViewController[] ReplaceAllAfter(UIViewController[] viewControllers, UIViewController backViewController, UIViewController newController)
         {
-            var vcsCopy = viewControllers.CreateSubArray(0u, (uint)(viewControllers.IndexOf(backViewController) + 1)).Append(newController).ToArray();
-            return vcsCopy;
+            return viewControllers.CreateSubArray(0u, (uint)(viewControllers.IndexOf(backViewController) + 1)).Append(newController).ToArray();
         }
 
         public void Close(Action<IPageVMBundle> inflateBundle = null)

@@ -117,9 +117,8 @@ namespace SolmeTix.Extended.iOS
             {
                 Configure((result) =>
                 {
-                    var codeResult = result;
                     var vm = alertView.Window?.TopmostViewController()?.GetViewModel();
-                    Analytics.LogDialogResult(codeResult, vm, alertView.Message, alertView.Title);
+                    Analytics.LogDialogResult(result, vm, alertView.Message, alertView.Title);
                 });
             }
 

@@ -14,8 +14,8 @@ namespace SolmeTix.Extended.iOS
 
 		protected override void Bind()
 		{
-			var linker = _linker = View.GetLinker();
-			linker?.BindContext(Frame);
+			_linker = View.GetLinker();
+			_linker?.BindContext(Frame);
 		}
 
 		protected override void Unbind()

@@ -65,8 +65,7 @@ namespace SolmeTix.Extended.iOS
 
         public object FindView<T>(string vmTag = null) where T : ExtendedPageVM, new()
         {
-            var entry = FindViewController<T>(vmTag);
-            return entry.controller;
+            return FindViewController<T>(vmTag).controller;
         }
 
         /// <summary>
