@@ -91,7 +91,7 @@ namespace SolmeTix.Extended.iOS
 			// Detached while setting SelectedIndex, so selecting from the model does not write the
 			// selection back to the model.
 			_controller.ViewControllerSelected -= OnViewControllerSelected;
-			_controller.SelectedIndex = (nint)index;
+			_controller.SelectedIndex = index;
 			_controller.ViewControllerSelected += OnViewControllerSelected;
 		}
 

@@ -77,13 +77,13 @@ internal sealed class SceneContext
         // Controllers from other windows are ignored so they never count as appeared here.
         if (IOSWindowResolver.GetWindow(controller) != Window)
             return;
-        _appeared.Add((nint)controller.Handle);
+        _appeared.Add(controller.Handle);
         LifecycleChanged?.Invoke();
         Pump();
     }
 
     private void OnDisappearing(UIViewController controller)
-        => _appeared.Remove((nint)controller.Handle);
+        => _appeared.Remove(controller.Handle);
 
     internal void Enqueue(AlertRequest request)
     {
@@ -129,7 +129,7 @@ internal sealed class SceneContext
                 var top = window.TopmostViewController();
                 // Presenting over a screen that is still appearing, transitioning or already
                 // showing an alert is deferred.
-                if (top == null || !_appeared.Contains((nint)top.Handle) ||
+                if (top == null || !_appeared.Contains(top.Handle) ||
                     top.IsBeingDismissed || top.IsBeingPresented ||
                     top.GetTransitionCoordinator() != null ||
                     top is UIAlertController)
@@ -208,7 +208,7 @@ internal sealed class SceneContext
 
     private static void UnbindTree(UIViewController? controller, HashSet<nint> visited)
     {
-        if (controller == null || !visited.Add((nint)controller.Handle))
+        if (controller == null || !visited.Add(controller.Handle))
             return;
         // Presented controllers and children are unbound before their parent.
         UnbindTree(controller.PresentedViewController, visited);
