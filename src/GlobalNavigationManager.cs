@@ -209,7 +209,7 @@ namespace SolmeTix.Extended.iOS
             {
                 if (_navContoller is null)
                     return false;
-                return _navContoller.ViewControllers?.Count() is int nb && nb > 1 ? true : false;
+                return _navContoller.ViewControllers?.Count() is int count && count > 1;
             }
             else
                 return true;

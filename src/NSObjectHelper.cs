@@ -28,7 +28,7 @@ namespace SolmeTix.Extended.iOS
         /// The runtime compares keys by pointer, so each string must always map to the same handle;
         /// the key objects are kept alive here so that handle is never freed and reused.
         /// </summary>
-        static readonly Dictionary<string, NSString> _keyHandles = new Dictionary<string, NSString>();
+        static readonly Dictionary<string, NSString> _keys = new Dictionary<string, NSString>();
 
         [DllImport("/usr/lib/libobjc.dylib")]
         static extern void objc_setAssociatedObject(NativeHandle obj, NativeHandle key, NativeHandle value, AssociationPolicy policy);
@@ -92,22 +92,22 @@ namespace SolmeTix.Extended.iOS
 
         static NativeHandle GetKeyHandle(NSString key)
         {
-            if (_keyHandles.TryGetValue(key.ToString(), out var strKey))
+            if (_keys.TryGetValue(key.ToString(), out var strKey))
             {
                 return strKey.Handle;
             }
-            _keyHandles[key.ToString()] = key;
+            _keys[key.ToString()] = key;
             return key.Handle;
         }
 
         static NativeHandle GetKeyHandle(string key)
         {
-            if (_keyHandles.TryGetValue(key, out var strKey))
+            if (_keys.TryGetValue(key, out var strKey))
             {
                 return strKey.Handle;
             }
             var newKey = new NSString(key);
-            _keyHandles[key] = newKey;
+            _keys[key] = newKey;
             return newKey.Handle;
         }
     }

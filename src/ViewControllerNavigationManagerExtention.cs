@@ -353,7 +353,7 @@ namespace SolmeTix.Extended.iOS
 
             // If no screen of BACK_TYPE is found, the controller is null: the modal case pops
             // nothing, and the replace keeps only the new screen.
-            var (backViewController, backBM) = FindViewController<BACK_TYPE>(vmTag);
+            var (backViewController, _) = FindViewController<BACK_TYPE>(vmTag);
             if (!addToBackStack)
             {
                 _navContoller.PresentViewController(controller, animated,

@@ -53,8 +53,8 @@ namespace SolmeTix.Extended.iOS
 
                 for (var j = 1; j < names.Length; j++)
                 {
-                    if (!(frame is IBindingContext context1)) break;
-                    frame = context1.GetSubFrameByName(names[j]);
+                    if (!(frame is IBindingContext subContext)) break;
+                    frame = subContext.GetSubFrameByName(names[j]);
                 }
 
                 if (frame == null)
