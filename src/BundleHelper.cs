@@ -15,10 +15,7 @@ namespace SolmeTix.Extended.iOS
 
             IPageVMBundle bundle = PageHelper.CreateBundle();
 
-            if (inflateBundle != null)
-            {
-                inflateBundle(bundle);
-            }
+            inflateBundle(bundle);
 
             return bundle;
         }

@@ -176,7 +176,7 @@ namespace SolmeTix.Extended.iOS
             {
                 throw new Exception("There is no storyboard or viewcontroller for name: " + name);
             }
-            var controller = storyboard?.InstantiateInitialViewController();
+            var controller = storyboard.InstantiateInitialViewController();
             if (controller == null)
             {
                 throw new Exception("There is no initial viewcontroller in storyboard for name: " + name);
