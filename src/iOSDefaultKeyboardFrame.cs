@@ -34,28 +34,28 @@ namespace SolmeTix.Extended.iOS
             GlobalMessageBus.Unsubscribe(_editorActionRequestedSubscriptionToken);
         }
 
-        private void OnEditorFrameActionRequested(TextEditorActionRequestedMessage mes)
+        private void OnEditorFrameActionRequested(TextEditorActionRequestedMessage message)
         {
-            this.ActionRequested?.Invoke(mes.Frame, mes.RequestType);
+            this.ActionRequested?.Invoke(message.Frame, message.RequestType);
         }
 
-        private void OnViewControllerActiveChanged(ViewControllerActiveChangedGlobalMessage mes)
+        private void OnViewControllerActiveChanged(ViewControllerActiveChangedGlobalMessage message)
         {
-            if (mes.Active)
+            if (message.Active)
             {
                 // The observer tokens are stored on the view controller itself, so the screen
                 // going inactive can find and remove its own observers.
-                mes.ViewController.SetAssociatedObject(WILL_SHOW_ASSOCIATING_KEY, UIKeyboard.Notifications.ObserveWillShow(OnKeyboardNotification));
-                mes.ViewController.SetAssociatedObject(WILL_HIDE_ASSOCIATING_KEY,UIKeyboard.Notifications.ObserveWillHide(OnKeyboardNotification));
+                message.ViewController.SetAssociatedObject(WILL_SHOW_ASSOCIATING_KEY, UIKeyboard.Notifications.ObserveWillShow(OnKeyboardNotification));
+                message.ViewController.SetAssociatedObject(WILL_HIDE_ASSOCIATING_KEY,UIKeyboard.Notifications.ObserveWillHide(OnKeyboardNotification));
             }
             else
             {
-                var willShowToken = mes.ViewController.GetAssociatedObject<NSObject>(WILL_SHOW_ASSOCIATING_KEY);
+                var willShowToken = message.ViewController.GetAssociatedObject<NSObject>(WILL_SHOW_ASSOCIATING_KEY);
                 if (willShowToken != null)
                 {
                     NSNotificationCenter.DefaultCenter.RemoveObserver(willShowToken);
                 }
-                var willHideToken = mes.ViewController.GetAssociatedObject<NSObject>(WILL_HIDE_ASSOCIATING_KEY);
+                var willHideToken = message.ViewController.GetAssociatedObject<NSObject>(WILL_HIDE_ASSOCIATING_KEY);
 
                 if (willHideToken != null)
                 {
